@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+internal sealed class TrackingBatch
+{
+    [JsonProperty("api_key")]
+    public string ApiKey { get; set; }
+
+    [JsonProperty("events")]
+    public IReadOnlyList<AnalyticsEvent2> Events { get; set; }
+
+    [JsonProperty("options")]
+    public object Options { get; set; }
+}

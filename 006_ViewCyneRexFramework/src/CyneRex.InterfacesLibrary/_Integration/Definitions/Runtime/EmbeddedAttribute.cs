@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis
+{
+    internal sealed class EmbeddedAttribute : global::System.Attribute
+    {
+        public EmbeddedAttribute()
+        {
+        }
+    }
+}
