@@ -1,0 +1,7 @@
+namespace CyneRex.InterfacesLibrary.ProjectModel
+{
+    public interface IZennoTable
+    {
+        bool Reload();
+    }
+}
