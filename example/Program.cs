@@ -1,4 +1,7 @@
 using System;
+using System.Drawing;
+using FFmpeg.AutoGen;
+using ScrCpyLib;
 using Global;
 using Global.SettingsManager;
 
@@ -17,9 +20,40 @@ namespace CyneRex.Example
                     Console.WriteLine("{0}: {1}", SettingsLocationManager.Instance.BaseLocation,
                         GlobalSettings.Settings.ReadSetting<string>(args[1], args[2], args[3], "(default)"));
                     return 0;
+                case "decode" when args.Length == 2:
+                    Decode(args[1]);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE");
                     return 2;
+            }
+        }
+
+        private static void Decode(string file)
+        {
+            // FFmpeg's libraries lie beside the program on Windows; elsewhere the system loader finds them
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                ffmpeg.RootPath = string.Empty;
+            using (var decoder = new VideoStreamDecoder(file))
+            {
+                Console.WriteLine("codec: {0}, size: {1}x{2}, pixel format: {3}", decoder.CodecName,
+                    decoder.FrameSize.Width, decoder.FrameSize.Height, decoder.PixelFormat);
+                foreach (var item in decoder.GetContextInfo())
+                    Console.WriteLine("{0}: {1}", item.Key, item.Value);
+                var size = new Size(decoder.FrameSize.Width / 2, decoder.FrameSize.Height / 2);
+                using (var converter = new VideoFrameConverter(decoder.FrameSize, decoder.PixelFormat, size,
+                           AVPixelFormat.AV_PIX_FMT_BGR24))
+                {
+                    int decoded = 0, converted = 0;
+                    while (decoder.TryDecodeNextFrame(out var frame))
+                    {
+                        decoded++;
+                        if (converter.Convert(frame).width == size.Width)
+                            converted++;
+                    }
+                    Console.WriteLine("frames decoded: {0}, converted to BGR24 {1}x{2}: {3}", decoded, size.Width,
+                        size.Height, converted);
+                }
             }
         }
     }

@@ -30,6 +30,30 @@ public sealed unsafe class VideoStreamDecoder : IDisposable
 
     public AVPixelFormat PixelFormat { get; }
 
+    public VideoStreamDecoder(string url)
+    {
+        _sync = new Object();
+        var pFormatContext = ffmpeg.avformat_alloc_context();
+        FFmpegHelper.ThrowExceptionIfError(ffmpeg.avformat_open_input(&pFormatContext, url, null, null));
+        _pFormatContext = pFormatContext;
+        FFmpegHelper.ThrowExceptionIfError(ffmpeg.avformat_find_stream_info(_pFormatContext, null));
+
+        AVCodec* codec = null;
+        _streamIndex = ffmpeg.av_find_best_stream(_pFormatContext, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0);
+        FFmpegHelper.ThrowExceptionIfError(_streamIndex);
+        _pCodecContext = ffmpeg.avcodec_alloc_context3(codec);
+        FFmpegHelper.ThrowExceptionIfError(ffmpeg.avcodec_parameters_to_context(_pCodecContext, _pFormatContext->streams[_streamIndex]->codecpar));
+        FFmpegHelper.ThrowExceptionIfError(ffmpeg.avcodec_open2(_pCodecContext, codec, null));
+
+        CodecName = ffmpeg.avcodec_get_name(codec->id);
+        FrameSize = new Size(_pCodecContext->width, _pCodecContext->height);
+        PixelFormat = _pCodecContext->pix_fmt;
+
+        _pPacket = ffmpeg.av_packet_alloc();
+        _pFrame = ffmpeg.av_frame_alloc();
+        _receivedFrame = ffmpeg.av_frame_alloc();
+    }
+
     public bool TryDecodeNextFrame(out AVFrame frame)
     {
         lock (_sync)

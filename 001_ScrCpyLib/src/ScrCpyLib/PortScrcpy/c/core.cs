@@ -3,12 +3,8 @@ using System.Text;
 using static ScrCpyLib.WinAPi;
 using System.Net.Sockets;
 using System.Linq;
-using static ScrCpyLib.port_scrcpy.c.ScrCpyMain;
-using static ScrCpyLib.port_scrcpy.c.server;
 using static ScrCpyLib.port_scrcpy.c.net;
-using static ScrCpyLib.port_scrcpy.c.util;
 using static ScrCpyLib.port_scrcpy.c.log;
-using static ScrCpyLib.port_scrcpy.c.sc_file;
 using NLog;
 
 namespace ScrCpyLib.port_scrcpy.c
