@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using FFmpeg.AutoGen;
+using CyneRex.CommandCenter;
+using CyneRex.Communication.BaseService;
 using ScrCpyLib;
 using Global;
 using Global.SettingsManager;
@@ -23,9 +25,31 @@ namespace CyneRex.Example
                 case "decode" when args.Length == 2:
                     Decode(args[1]);
                     return 0;
+                case "instance" when args.Length == 2:
+                    Instance(int.Parse(args[1]));
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT");
                     return 2;
+            }
+        }
+
+        private static void Instance(int port)
+        {
+            using (var service = new BaseServiceViaCommandCenter(port, ConnectionType.Tcp))
+            {
+                Console.WriteLine("TestConnection: {0}", service.TestConnection());
+                service.CreateForm(1, new Point(0, 0), new Size(320, 240));
+                service.CreateForm(2, new Point(0, 0), new Size(160, 120));
+                Console.WriteLine("Count: {0}, Contains(1): {1}", service.Count(), service.Contains(1));
+                service.ShowServerForm(1, 100, 50);
+                Console.WriteLine("GetServerFormLocation(1): {0}", service.GetServerFormLocation(1));
+                Console.WriteLine("GetServerFormHandle(1): {0}", service.GetServerFormHandle(1));
+                var snapshot = service.GetInstanceSnapshot(1, out var size);
+                Console.WriteLine("GetInstanceSnapshot(1): {0}, {1} bytes", size, snapshot?.Length ?? 0);
+                service.SetProxy("127.0.0.1:8888");
+                service.CloseForm(2);
+                Console.WriteLine("after CloseForm(2) Count: {0}", service.Count());
             }
         }
 

@@ -1,0 +1,7 @@
+namespace CyneRex.CommunicationInterfaces
+{
+    public interface IBaseServiceUIConfigurator
+    {
+        void SetProxy(string proxy);
+    }
+}
