@@ -3,6 +3,11 @@ using System.Drawing;
 using FFmpeg.AutoGen;
 using CyneRex.CommandCenter;
 using CyneRex.Communication.BaseService;
+using CyneRex.OpenMetrics.Autorization;
+using CyneRex.OpenMetrics.Otlp;
+using Microsoft.Extensions.DependencyInjection;
+using OpenMetrics.Meters;
+using OpenTelemetry.Metrics;
 using ScrCpyLib;
 using Global;
 using Global.SettingsManager;
@@ -28,9 +33,27 @@ namespace CyneRex.Example
                 case "instance" when args.Length == 2:
                     Instance(int.Parse(args[1]));
                     return 0;
+                case "telemetry" when args.Length == 3:
+                    Telemetry(args[1], args[2]);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL");
                     return 2;
+            }
+        }
+
+        private static void Telemetry(string idpUrl, string otlpUrl)
+        {
+            using (var provider = new ServiceCollection()
+                       .AddOAuth(() => idpUrl).AddOtlpAuth()
+                       .AddOtlpMetrics(() => otlpUrl, builder => { })
+                       .BuildServiceProvider())
+            {
+                var meterProvider = provider.GetRequiredService<MeterProvider>();
+                var token = provider.GetRequiredService<ITokenGenerator>().GetToken().Result;
+                Console.WriteLine("token: {0}", token ?? "(none: is the telemetry user stored?)");
+                DiagnosticsSoftwareMetrics.ExecuteAction.Add(1);
+                Console.WriteLine("flushed: {0}", meterProvider.ForceFlush(10000));
             }
         }
 
