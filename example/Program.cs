@@ -1,11 +1,16 @@
 using System;
+using System.Linq;
+using System.Threading;
 using System.Drawing;
 using FFmpeg.AutoGen;
 using CyneRex.CommandCenter;
 using CyneRex.Communication.BaseService;
+using CyneRex.OpenMetrics.Amplitude;
 using CyneRex.OpenMetrics.Autorization;
+using CyneRex.OpenMetrics.Metrics;
 using CyneRex.OpenMetrics.Otlp;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using OpenMetrics.Meters;
 using OpenTelemetry.Metrics;
 using ScrCpyLib;
@@ -36,8 +41,11 @@ namespace CyneRex.Example
                 case "telemetry" when args.Length == 3:
                     Telemetry(args[1], args[2]);
                     return 0;
+                case "amplitude" when args.Length == 2:
+                    Amplitude(args[1]);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL | amplitude URL");
                     return 2;
             }
         }
@@ -54,6 +62,22 @@ namespace CyneRex.Example
                 Console.WriteLine("token: {0}", token ?? "(none: is the telemetry user stored?)");
                 DiagnosticsSoftwareMetrics.ExecuteAction.Add(1);
                 Console.WriteLine("flushed: {0}", meterProvider.ForceFlush(10000));
+            }
+        }
+
+        private static void Amplitude(string url)
+        {
+            var services = new ServiceCollection().AddMetricsStaticInfo().UseAmplitudeMetricsServices();
+            services.AddHttpClient<AmplitudeHttpClient>().ConfigureHttpClient(client => client.BaseAddress = new Uri(url));
+            services.Configure<BatchUploadOptions>(options => options.UseIntervalFactor(1));
+            using (var provider = services.BuildServiceProvider())
+            {
+                var hosted = provider.GetServices<IHostedService>().ToList();
+                hosted.ForEach(service => service.StartAsync(CancellationToken.None).Wait());
+                DiagnosticsSoftwareMetrics.ExecuteAction.Add(1);
+                Thread.Sleep(1500);
+                hosted.ForEach(service => service.StopAsync(CancellationToken.None).Wait());
+                Console.WriteLine("recorded ExecuteAction; one batch sent to {0} (the stand-in prints what it received)", url);
             }
         }
 

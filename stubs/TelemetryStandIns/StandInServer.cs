@@ -98,8 +98,11 @@ namespace CyneRex.Stubs
                 case "otlp":
                     server = new OtlpStandIn(port);
                     break;
+                case "amplitude":
+                    server = new AmplitudeStandIn(port);
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: TelemetryStandIns idp PORT CLIENT_ID CLIENT_SECRET USER PASSWORD | otlp PORT");
+                    Console.Error.WriteLine("usage: TelemetryStandIns idp PORT CLIENT_ID CLIENT_SECRET USER PASSWORD | otlp PORT | amplitude PORT");
                     return 2;
             }
             using (server)

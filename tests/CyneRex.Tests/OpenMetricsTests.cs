@@ -19,6 +19,7 @@ using Xunit;
 
 namespace CyneRex.Tests
 {
+    [Collection("Meters")]
     public class OpenMetricsTests : IDisposable
     {
         private const string UserKey = UserAuthInfo.RegistryPath + "\\TelemetryUser";

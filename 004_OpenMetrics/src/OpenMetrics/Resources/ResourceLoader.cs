@@ -27,6 +27,8 @@ internal static class ResourceLoader
         { 1226881477, "OpenSettingsPage" },
         { 1226881070, "ExecuteAction" },
         { 1226881074, "TelemetryUser" },
+        { 1226881914, "https://api2.amplitude.com/" },
+        { 1226881879, "cynerex-desktop-analytics" },
         { 1226881773, ".Resources.resources" },
     };
 
