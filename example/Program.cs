@@ -14,7 +14,10 @@ using Microsoft.Extensions.Hosting;
 using OpenMetrics.Meters;
 using OpenTelemetry.Metrics;
 using ScrCpyLib;
+using CyneRex.InterfacesLibrary.Enums.Http;
 using Global;
+using Global.Browser;
+using HttpExecutor;
 using Global.SettingsManager;
 
 namespace CyneRex.Example
@@ -44,8 +47,18 @@ namespace CyneRex.Example
                 case "amplitude" when args.Length == 2:
                     Amplitude(args[1]);
                     return 0;
+                case "download" when args.Length == 2 || args.Length == 3 && args[2] == "custom":
+                    var data = new ParseData
+                    {
+                        TargetAddress = args[1],
+                        HttpClientSetting = args.Length == 3 ? HttpClientSettings.ForceCustomClient : HttpClientSettings.ForceIntegratedClient
+                    };
+                    ResourceExecutorZennoLib.Instance.DownloadDirectly(data, out var result, out _, out var code, out _, out _, out var error);
+                    Console.WriteLine("code: {0}{1}", code, string.IsNullOrEmpty(error) ? "" : ", error: " + error);
+                    Console.WriteLine(result);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL | amplitude URL");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL | amplitude URL | download URL [custom]");
                     return 2;
             }
         }

@@ -11,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
-using CommonTypes;
 using Global;
 using Global.Browser;
 using Global.FileSystem;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Chilkat;
-using Global.GlobalSettings;
+using static Global.GlobalSettings;
 using NLog;
 
 namespace HttpExecutor
