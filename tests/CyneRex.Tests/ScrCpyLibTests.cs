@@ -12,6 +12,7 @@ using Xunit;
 
 namespace CyneRex.Tests
 {
+    [Collection("NLog")]
     public class ScrCpyLibTests
     {
         private static readonly string Clip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "clip.mp4");

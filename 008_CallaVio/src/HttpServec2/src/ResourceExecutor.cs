@@ -1,6 +1,5 @@
 using Global;
 using Global.Browser;
-using Global.Http;
 using Global.SettingsManager;
 using Global.Utilities;
 using Global.WcfHelpers;

@@ -70,5 +70,28 @@ namespace Global.Browser
         public string DownloadsPath { get; set; }
 
         public HttpClientSettings HttpClientSetting { get; set; }
+
+        /// <summary>Whether the worker that performs the request reports its traffic back.</summary>
+        public bool NotifyTraffic { get; set; }
+
+        /// <summary>The cookies of the response, as they came back from the worker.</summary>
+        public byte[] ResultCookieBytes { get; set; }
+
+        /// <summary>
+        /// Before the trip to a worker process.
+        /// </summary>
+        public void BeforeTransfer(bool notifyTraffic)
+        {
+            NotifyTraffic = notifyTraffic;
+            ResultCookieBytes = null;
+        }
+
+        /// <summary>
+        /// After the trip: what came back with the result.
+        /// </summary>
+        public void AfterTransfer(byte[] cookieBytes)
+        {
+            ResultCookieBytes = cookieBytes;
+        }
     }
 }
