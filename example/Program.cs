@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Drawing;
@@ -8,6 +9,7 @@ using CyneRex.Communication.BaseService;
 using CyneRex.OpenMetrics.Amplitude;
 using CyneRex.OpenMetrics.Autorization;
 using CyneRex.OpenMetrics.Metrics;
+using CyneRex.ProjectPublications;
 using CyneRex.OpenMetrics.Otlp;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -57,8 +59,11 @@ namespace CyneRex.Example
                     Console.WriteLine("code: {0}{1}", code, string.IsNullOrEmpty(error) ? "" : ", error: " + error);
                     Console.WriteLine(result);
                     return 0;
+                case "bots" when args.Length == 4:
+                    Bots(args[1], args[2], args[3]);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL | amplitude URL | download URL [custom]");
+                    Console.Error.WriteLine("usage: example setting SECTION GROUP KEY | decode FILE | instance PORT | telemetry IDP_URL OTLP_URL | amplitude URL | download URL [custom] | bots URL LOGIN PASSWORD");
                     return 2;
             }
         }
@@ -76,6 +81,24 @@ namespace CyneRex.Example
                 DiagnosticsSoftwareMetrics.ExecuteAction.Add(1);
                 Console.WriteLine("flushed: {0}", meterProvider.ForceFlush(10000));
             }
+        }
+
+        private static void Bots(string url, string login, string password)
+        {
+            // BotLoader takes the store's address from the settings: point them at a folder that names URL
+            var folder = Path.Combine(Path.GetTempPath(), "cynerex-example-settings");
+            Directory.CreateDirectory(folder);
+            File.WriteAllLines(Path.Combine(folder, SettingsStore.FileName), new[] { "[ZennoPoster]", "BotStore.Url=" + url });
+            SettingsLocationManager.Instance.BaseLocation = folder;
+            GlobalSettings.Settings = new SettingsStore();
+
+            var loader = BotLoader.Instance;
+            loader.SetCredentials(login, password);
+            var id = loader.CreateBotAsync("Example bot", "example.xmlz", "created by the example").Result;
+            Console.WriteLine("CreateBot: {0}", id);
+            Console.WriteLine("UploadBotContent: {0}", loader.UploadBotContentAsync(int.Parse(id), "<project name=\"example\"/>", "uploaded by the example").Result);
+            foreach (var bot in loader.GetBotsAsync().Result)
+                Console.WriteLine("bot {0}: {1} ({2}), {3} bytes, created {4:u}, modified {5:u}, {6}", bot.Id, bot.Name, bot.FileName, bot.Size, bot.Created, bot.Modified, bot.Comment);
         }
 
         private static void Amplitude(string url)

@@ -1,5 +1,5 @@
-// Base of the telemetry stand-ins (IdP, OTLP collector, Amplitude): a small HTTP server on 127.0.0.1 at a given
-// port (0: a free one), answering each request on a background thread. Start one: TelemetryStandIns.exe KIND PORT ...
+// Base of the server stand-ins (IdP, OTLP collector, Amplitude, bot store): a small HTTP server on 127.0.0.1 at a given
+// port (0: a free one), answering each request on a background thread. Start one: ServerStandIns.exe KIND PORT ...
 using System;
 using System.IO;
 using System.Net;
@@ -101,8 +101,13 @@ namespace CyneRex.Stubs
                 case "amplitude":
                     server = new AmplitudeStandIn(port);
                     break;
+                case "botstore" when args.Length == 4:
+                    var store = new BotStoreStandIn(port);
+                    store.Users[args[2]] = args[3];
+                    server = store;
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: TelemetryStandIns idp PORT CLIENT_ID CLIENT_SECRET USER PASSWORD | otlp PORT | amplitude PORT");
+                    Console.Error.WriteLine("usage: ServerStandIns idp PORT CLIENT_ID CLIENT_SECRET USER PASSWORD | otlp PORT | amplitude PORT | botstore PORT LOGIN PASSWORD");
                     return 2;
             }
             using (server)
