@@ -78,7 +78,7 @@ namespace SystemInventory
                 return ((string) value).Trim();
             }
 
-            internal static int GetStringLength(object value)
+            internal static int TextLength(object value)
             {
                 return ((string) value).Length;
             }
@@ -125,7 +125,7 @@ namespace SystemInventory
 
             internal static object GetContextInfo()
             {
-                return ContextProvider.GetMacAddress();
+                return GetMacAddress();
             }
 
             internal static int AddToList(object list, object item)
@@ -133,17 +133,17 @@ namespace SystemInventory
                 return ((ArrayList) list).Add(item);
             }
 
-            internal static object GetManagementEnumerator(object collection)
+            internal static object GetCollectionEnumerator(object collection)
             {
                 return ((ManagementObjectCollection) collection).GetEnumerator();
             }
 
-            internal static object GetCurrentManagementObject(object enumerator)
+            internal static object GetCurrentObject(object enumerator)
             {
                 return ((ManagementObjectCollection.ManagementObjectEnumerator) enumerator).Current;
             }
 
-            internal static object GetManagementProperty(object managementObject, object propertyName)
+            internal static object GetPropertyValue(object managementObject, object propertyName)
             {
                 return ((ManagementBaseObject) managementObject)[(string) propertyName];
             }
@@ -153,7 +153,7 @@ namespace SystemInventory
                 return ((string) value).Replace((string) oldValue, (string) newValue);
             }
 
-            internal static bool MoveToNextItem(object enumerator)
+            internal static bool MoveNextObject(object enumerator)
             {
                 return ((ManagementObjectCollection.ManagementObjectEnumerator) enumerator).MoveNext();
             }
@@ -178,22 +178,22 @@ namespace SystemInventory
                 return GetProcessorId();
             }
 
-            internal static object ExecuteSearcherQuery(object searcher)
+            internal static object SearcherGet(object searcher)
             {
                 return ((ManagementObjectSearcher) searcher).Get();
             }
 
-            internal static bool IsEqualString(object first, object second)
+            internal static bool StringEquals(object first, object second)
             {
                 return (string) first == (string) second;
             }
 
-            internal static char ConvertIntToChar(int value)
+            internal static char GetChar(int value)
             {
                 return Convert.ToChar(value);
             }
 
-            internal static char GetCharAt(object value, int index)
+            internal static char CharAt(object value, int index)
             {
                 return ((string) value)[index];
             }

@@ -1,15 +1,79 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 
 /// <summary>
-/// The part's string blob: at each id (an offset) the string's length (4 bytes), then its UTF-16 characters.
+/// The part's string table, by id (the offset of the string in the original string blob).
 /// </summary>
 internal static class StringTable
 {
-	private static readonly byte[] Blob = Build(new SortedDictionary<int, string>
+	private static readonly Dictionary<int, string> Strings = new Dictionary<int, string>
 	{
+		// hardware identifiers (WMI)
+		{ 320, " " },
+		{ 908, "Win32_ComputerSystemProduct" },
+		{ 964, "UUID" },
+		{ 1096, "MediaType" },
+		{ 1140, "InterfaceType" },
+		{ 1170, "^(IDE|SCSI)$" },
+		{ 1180, "USB" },
+		{ 1192, "SELECT * FROM Win32_DiskDrive" },
+		{ 1254, "DeviceID" },
+		{ 1274, "Removable Media" },
+		{ 1308, "SerialNumber" },
+		{ 1336, "SELECT * FROM Win32_PhysicalMedia" },
+		{ 1406, "Tag" },
+		{ 1416, "None" },
+		{ 1450, "Win32_BaseBoard" },
+		{ 1492, "Win32_NetworkAdapterConfiguration" },
+		{ 1562, "IPEnabled" },
+		{ 1584, "MACAddress" },
+		{ 1608, ":" },
+		// RSA key XML
+		{ 1790, "Modulus" },
+		{ 1808, "Exponent" },
+		{ 1828, "P" },
+		{ 1834, "Q" },
+		{ 1840, "DP" },
+		{ 1848, "DQ" },
+		{ 1856, "InverseQ" },
+		{ 1876, "D" },
+		{ 1882, "Data length must equal key length" },
+		{ 1954, "Key not set" },
+		{ 1980, "Value exceeds modulus" },
+		{ 2026, "No private key" },
+		// licence element and its attributes
+		{ 2460, "\r\n" },
+		{ 8842, "cache" },
+		{ 9006, "|" },
+		{ 9012, "&pipe;" },
+		{ 9028, "&#x0D;&#x0A;" },
+		{ 9056, "attributes" },
+		{ 9860, "enableCache" },
+		{ 9898, "allowRetry" },
+		{ 9936, "allowOffline" },
+		{ 9978, "checksum" },
+		{ 10016, "hasExpiry" },
+		{ 10058, "created" },
+		{ 10546, "marginBottom" },
+		{ 10594, "graceDays" },
+		{ 10856, "floating" },
+		{ 10918, "grid" },
+		{ 10990, "strict" },
+		{ 11070, "commercial" },
+		{ 11120, "dirty" },
+		{ 11174, "kind" },
+		{ 11224, "copies" },
+		{ 11974, "key" },
+		{ 12018, "License" },
+		{ 12054, "signature" },
+		{ 12102, "layout" },
+		// CsvWriter
+		{ 3284, "\r\n" },
+		{ 3292, "[" },
+		{ 3298, "]" },
+		{ 3304, "No section written yet" },
+		{ 3366, "The writer is closed" },
+		{ 3410, "\n" },
+		{ 3416, "index" },
 		// MessageBoxForm
 		{ 14042, "panel1" },
 		{ 14058, "label2" },
@@ -20,36 +84,18 @@ internal static class StringTable
 		{ 14346, "button1" },
 		{ 14364, "OK" },
 		{ 14372, "MessageBoxForm" },
-	});
-
-	private static byte[] Build(SortedDictionary<int, string> entries)
-	{
-		var last = entries.Last();
-		var blob = new byte[last.Key + 4 + 2 * last.Value.Length];
-		int end = 0;
-		foreach (var entry in entries)
-		{
-			if (entry.Key < end)
-			{
-				throw new InvalidOperationException($"String {entry.Key} overlaps the one before it");
-			}
-			BitConverter.GetBytes(entry.Value.Length).CopyTo(blob, entry.Key);
-			Encoding.Unicode.GetBytes(entry.Value).CopyTo(blob, entry.Key + 4);
-			end = entry.Key + 4 + 2 * entry.Value.Length;
-		}
-		return blob;
-	}
-
-	private static string Read(int id)
-	{
-		return Encoding.Unicode.GetString(Blob, id + 4, 2 * BitConverter.ToInt32(Blob, id));
-	}
+	};
 
 	internal static class StringLookup
 	{
+		public static string GetString(int id)
+		{
+			return Strings[id];
+		}
+
 		public static string OfFtSi0pF(int id)
 		{
-			return Read(id);
+			return Strings[id];
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Management;
+using static SystemInventory.AesCipher.InvokeHelpers;
 namespace SystemInventory
 {
     internal sealed partial class AesCipher
@@ -166,7 +167,7 @@ namespace SystemInventory
                         DisposeObject(enumerator);
                     }
                 }
-                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)SearcherGetAll(new ManagementObjectSearcher((string)GetText(1336)));
+                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)SearcherGet(new ManagementObjectSearcher((string)GetText(1336)));
                 IEnumerator enumerator2 = (IEnumerator)GetListEnumerator(arrayList);
                 try
                 {
