@@ -6,7 +6,10 @@ set -euo pipefail
 work=$(mktemp -d)
 cd "$work"
 mkdir -p apt/lists/partial apt/cache/archives/partial
-echo "deb-src http://deb.debian.org/debian trixie main" > apt/sources.list
+# the archive this machine's own APT sources name: the first URIs: of its deb822 files, else the first deb line
+archive=$(awk '$1 == "URIs:" { print $2; exit }' /etc/apt/sources.list.d/*.sources 2>/dev/null || true)
+[ -n "$archive" ] || archive=$(sed -n 's/^deb[[:space:]]\+\(\[[^]]*\][[:space:]]\+\)\?\([^[:space:]]\+\).*/\2/p' /etc/apt/sources.list | head -n 1)
+echo "deb-src $archive trixie main" > apt/sources.list
 cat > apt/apt.conf <<CONF
 Dir::Etc::SourceList "$work/apt/sources.list";
 Dir::Etc::SourceParts "-";

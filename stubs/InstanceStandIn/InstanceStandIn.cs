@@ -48,8 +48,8 @@ namespace CyneRex.Stubs
         {
             using (var standIn = new InstanceStandIn(args.Length > 0 ? int.Parse(args[0]) : 0))
             {
-                Console.WriteLine("instance stand-in listening on 127.0.0.1:{0}; Enter stops it", standIn.Port);
-                Console.ReadLine();
+                Console.WriteLine("instance stand-in listening on 127.0.0.1:{0}; Ctrl+C stops it", standIn.Port);
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

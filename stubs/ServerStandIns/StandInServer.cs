@@ -112,8 +112,8 @@ namespace CyneRex.Stubs
             }
             using (server)
             {
-                Console.WriteLine("{0} listening on {1}; Enter stops it", args[0], server.Url);
-                Console.ReadLine();
+                Console.WriteLine("{0} listening on {1}; Ctrl+C stops it", args[0], server.Url);
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }

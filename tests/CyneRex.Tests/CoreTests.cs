@@ -210,13 +210,14 @@ namespace CyneRex.Tests
         {
             RequestNotifyEventArgs request = null;
             ResponseNotifyEventArgs response = null;
-            EventHandler<RequestNotifyEventArgs> onRequest = (sender, e) => request = e;
-            EventHandler<ResponseNotifyEventArgs> onResponse = (sender, e) => response = e;
+            var data = new ParseData { TargetAddress = _server.Url + "page", Headers = { "X-Test: 1" } };
+            EventHandler<RequestNotifyEventArgs> onRequest = (sender, e) => { if (sender == data) request = e; };
+            EventHandler<ResponseNotifyEventArgs> onResponse = (sender, e) => { if (sender == data) response = e; };
             TrafficNotifier.ge.RequestNotify += onRequest;
             TrafficNotifier.ge.ResponseNotify += onResponse;
             try
             {
-                Download(new ParseData { TargetAddress = _server.Url + "page", Headers = { "X-Test: 1" } });
+                Download(data);
                 Assert.Equal((_server.Url + "page", "GET", "X-Test: 1"), (request.Url, request.Method, request.Headers));
                 Assert.Equal((_server.Url + "page", 200), (response.Url, response.ResponseCode));
                 Assert.Contains("Set-Cookie: sid=abc", response.Headers);
