@@ -31,6 +31,20 @@ namespace CyneRex.Example
     {
         private static int Main(string[] args)
         {
+            try
+            {
+                return Run(args);
+            }
+            catch (Exception e)
+            {
+                // a mistake such as a wrong password, a file that is no video or a port that is no number: its message only
+                Console.Error.WriteLine("error: {0}", e.GetBaseException().Message);
+                return 1;
+            }
+        }
+
+        private static int Run(string[] args)
+        {
             switch (args.Length > 0 ? args[0] : string.Empty)
             {
                 case "setting" when args.Length == 4:
@@ -151,15 +165,21 @@ namespace CyneRex.Example
                 using (var converter = new VideoFrameConverter(decoder.FrameSize, decoder.PixelFormat, size,
                            AVPixelFormat.AV_PIX_FMT_BGR24))
                 {
-                    int decoded = 0, converted = 0;
+                    int decoded = 0;
+                    var converted = new AVFrame();
                     while (decoder.TryDecodeNextFrame(out var frame))
                     {
                         decoded++;
-                        if (converter.Convert(frame).width == size.Width)
-                            converted++;
+                        converted = converter.Convert(frame);
                     }
-                    Console.WriteLine("frames decoded: {0}, converted to BGR24 {1}x{2}: {3}", decoded, size.Width,
-                        size.Height, converted);
+                    Console.Write("frames decoded: {0}, converted to BGR24 {1}x{2}", decoded, size.Width, size.Height);
+                    unsafe
+                    {
+                        if (decoded > 0)
+                            Console.Write(", first pixel of the last (B, G, R): {0}, {1}, {2}", converted.data[0][0],
+                                converted.data[0][1], converted.data[0][2]);
+                    }
+                    Console.WriteLine();
                 }
             }
         }

@@ -71,7 +71,16 @@ namespace HttpExecutor
                     else if (this.Data.Responce != ParseData.EnumResponceType.RESPONSE_HEADERONLY)
                     {
                         var charset = regexOne.Match(header);
-                        this.ResultString = (charset.Success ? Encoding.GetEncoding(charset.Groups[1].Value) : Encoding.UTF8).GetString(responseBody);
+                        Encoding encoding;
+                        try
+                        {
+                            encoding = charset.Success ? Encoding.GetEncoding(charset.Groups[1].Value) : Encoding.UTF8;
+                        }
+                        catch (ArgumentException)
+                        {
+                            encoding = Encoding.UTF8; // a charset .NET doesn't know
+                        }
+                        this.ResultString = encoding.GetString(responseBody);
                     }
                     this.OnResponseTraffic(new ResponseNotifyEventArgs(this.Data.TargetAddress, this.ResponseCode, header), this.Data);
                     if (GlobalSaveLog)
@@ -218,6 +227,10 @@ namespace HttpExecutor
                     http.ClearHeaders();
                     http.UserAgent = this.Data.UserAgent;
                     http.ReadTimeout = Math.Max(1, this.Data.Timeout / 1000);
+                    http.ProxyDomain = this.Data.ProxyAddress;
+                    http.ProxyPort = this.Data.ProxyPort;
+                    http.ProxyLogin = this.Data.ProxyLogin;
+                    http.ProxyPassword = this.Data.ProxyPassword;
                     foreach (var line in this.Data.Headers.Select(h => h.Split(new[] { ':' }, 2)).Where(h => h.Length == 2))
                     {
                         http.SetRequestHeader(line[0].Trim(), line[1].Trim());
@@ -233,6 +246,11 @@ namespace HttpExecutor
                     var response = http.HttpBinary(method, this.Data.TargetAddress, body, contentType);
                     if (response == null)
                     {
+                        if (http.LastErrorText.IndexOf("timeout", StringComparison.OrdinalIgnoreCase) >= 0)
+                        {
+                            this.Data.IsAborted = true;
+                            throw new TimeoutException("timeout");
+                        }
                         throw new HttpRequestException(http.LastErrorText);
                     }
                     responseBody = response.Body;

@@ -1,6 +1,6 @@
 // Replacement for the Chilkat .NET HTTP component (commercial, not served here): only the members part 005 calls,
 // doing real HTTP by handing on to .NET's HttpClient. Keeps its request headers and its in-memory cookies between
-// requests, as a pooled client does.
+// requests, as a pooled client does; sends through the HTTP proxy ProxyDomain:ProxyPort names, when one is set.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,7 @@ namespace Chilkat
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private CookieContainer _cookies = new CookieContainer();
         private HttpClient _client;
+        private string _clientProxy;
 
         public string UserAgent { get; set; }
 
@@ -38,6 +39,15 @@ namespace Chilkat
         public string StreamResponseBodyPath { get; set; }
 
         public string LastErrorText { get; private set; }
+
+        /// <summary>The HTTP proxy's host (null or empty: none).</summary>
+        public string ProxyDomain { get; set; }
+
+        public int ProxyPort { get; set; }
+
+        public string ProxyLogin { get; set; }
+
+        public string ProxyPassword { get; set; }
 
         public void SetRequestHeader(string name, string value) => _headers[name] = value;
 
@@ -58,7 +68,21 @@ namespace Chilkat
         {
             try
             {
-                _client = _client ?? new HttpClient(new HttpClientHandler { UseCookies = false }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+                string proxy = string.IsNullOrEmpty(ProxyDomain) ? null : $"{ProxyDomain}:{ProxyPort}:{ProxyLogin}:{ProxyPassword}";
+                if (_client == null || _clientProxy != proxy)
+                {
+                    CloseAllConnections();
+                    var handler = new HttpClientHandler { UseCookies = false };
+                    if (proxy != null)
+                    {
+                        handler.Proxy = new WebProxy(ProxyDomain, ProxyPort)
+                        {
+                            Credentials = string.IsNullOrEmpty(ProxyLogin) ? null : new NetworkCredential(ProxyLogin, ProxyPassword)
+                        };
+                    }
+                    _client = new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+                    _clientProxy = proxy;
+                }
                 var uri = new Uri(url);
                 var request = new HttpRequestMessage(new HttpMethod(verb), uri);
                 if (body != null)

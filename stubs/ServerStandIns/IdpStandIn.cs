@@ -1,6 +1,7 @@
 // Stand-in for the identity provider (IdP) the telemetry gets its token from (not rebuilt here): answers OAuth 2.0
 // token requests (password and client_credentials grants) with a JWT signed HS256 by a key of its own, with an
-// expiry; wrong credentials get 400 and an error body {"type": "AutorizationError", "message": ...}.
+// expiry; a wrong user gets 400 and an error body {"type": "AutorizationError", "message": ...}, a wrong client
+// OAuth's own 401 {"error": "invalid_client"}.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -47,9 +48,11 @@ namespace CyneRex.Stubs
             }
             if (subject == null)
             {
-                response.StatusCode = 400;
-                Write(response, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(
-                    new { type = "AutorizationError", message = "invalid_grant" })));
+                bool client = form["client_id"] == _clientId && form["client_secret"] == _clientSecret;
+                response.StatusCode = client ? 400 : 401;
+                Write(response, "application/json", Encoding.UTF8.GetBytes(client
+                    ? JsonConvert.SerializeObject(new { type = "AutorizationError", message = "invalid_grant" })
+                    : "{\"error\":\"invalid_client\"}"));
                 return;
             }
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -39,6 +41,9 @@ namespace CyneRex.Tests
                         response.AppendHeader("Set-Cookie", "sid=abc; Path=/");
                         Write(response, "text/html; charset=utf-8", Encoding.UTF8.GetBytes("<p>héllo</p>"));
                         break;
+                    case "/unknown-charset":
+                        Write(response, "text/plain; charset=x-unknown", Encoding.UTF8.GetBytes("plain"));
+                        break;
                     case "/echo":
                         Write(response, "text/plain", Encoding.UTF8.GetBytes(request.ContentType + "\n").Concat(body).ToArray());
                         break;
@@ -59,6 +64,55 @@ namespace CyneRex.Tests
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// A small HTTP proxy: answers 407 until Basic credentials come, then records the request and hands it on to
+        /// target (.NET never sends a loopback address through a proxy, so the requests name another host).
+        /// </summary>
+        private sealed class TestProxy : IDisposable
+        {
+            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+            public readonly List<string> Passed = new List<string>();
+
+            public TestProxy(string target)
+            {
+                _listener.Start();
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            using (var client = _listener.AcceptTcpClient())
+                            {
+                                var stream = client.GetStream();
+                                var head = new StringBuilder();
+                                while (!head.ToString().EndsWith("\r\n\r\n"))
+                                    head.Append((char)stream.ReadByte());
+                                var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                                var auth = lines.FirstOrDefault(l => l.StartsWith("Proxy-Authorization:", StringComparison.OrdinalIgnoreCase));
+                                byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                                if (auth != null)
+                                {
+                                    Passed.Add(lines[0] + " " + auth.Substring(20).Trim());
+                                    var body = new WebClient().DownloadData(target + new Uri(lines[0].Split(' ')[1]).PathAndQuery.Substring(1));
+                                    answer = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray();
+                                }
+                                stream.Write(answer, 0, answer.Length);
+                            }
+                        }
+                    }
+                    catch (SocketException)
+                    {
+                        // stopped
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+            public void Dispose() => _listener.Stop();
         }
 
         private readonly TestServer _server = new TestServer();
@@ -106,6 +160,19 @@ namespace CyneRex.Tests
             data.Responce = ParseData.EnumResponceType.RESPONSE_LETTERANDBYTES;
             var letter = Encoding.UTF8.GetString(Download(data).bytes);
             Assert.Matches(@"^HTTP/1\.1 200 OK\r\n[\s\S]*\r\n\r\n<p>héllo</p>$", letter);
+
+            var unknown = Download(new ParseData { TargetAddress = _server.Url + "unknown-charset", HttpClientSetting = client, Responce = ParseData.EnumResponceType.RESPONSE_BODYONLY });
+            Assert.Equal((200, "plain"), (unknown.code, unknown.result));
+
+            if (client == HttpClientSettings.ForceIntegratedClient)
+            {
+                using (var proxy = new TestProxy(_server.Url))
+                {
+                    var proxied = Download(new ParseData { TargetAddress = "http://cynerex.test/page", HttpClientSetting = client, ProxyAddress = "127.0.0.1", ProxyPort = proxy.Port, ProxyLogin = "user", ProxyPassword = "pw", Responce = ParseData.EnumResponceType.RESPONSE_BODYONLY });
+                    Assert.Equal("<p>héllo</p>", proxied.result);
+                    Assert.Equal(new[] { $"GET http://cynerex.test/page HTTP/1.1 Basic {Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pw"))}" }, proxy.Passed);
+                }
+            }
         }
 
         [Theory]
@@ -153,6 +220,8 @@ namespace CyneRex.Tests
             Assert.Equal((404, "not found"), (notFound.code, notFound.result));
 
             Assert.True(Download(new ParseData { TargetAddress = _server.Url + "page", IsAborted = true }).timeout);
+            foreach (var client in new[] { HttpClientSettings.ForceCustomClient, HttpClientSettings.ForceIntegratedClient })
+                Assert.True(Download(new ParseData { TargetAddress = _server.Url + "slow", HttpClientSetting = client, Timeout = 1000 }).timeout);
 
             var threaded = Download(new ParseData { TargetAddress = _server.Url + "missing", Responce = ParseData.EnumResponceType.RESPONSE_BODYONLY }, needThread: true);
             Assert.Equal((404, "not found"), (threaded.code, threaded.result));

@@ -110,11 +110,11 @@ namespace CyneRex.Tests
         [Fact]
         public void IniReader_CsvWriter_OrderedDictionary()
         {
-            var ini = new AesCipher.IniReader(new StringReader("; head\n[main]\n\nname = \"demo\" ; the name\nflag=1\n"));
+            var ini = new AesCipher.IniReader(new StringReader("; head\n[main]\n\nname = \"demo\" ; the name\nflag=1\npattern = \"a;b\"\n"));
             var read = new System.Collections.Generic.List<string>();
             while (ini.ReadEntry())
                 read.Add($"{ini.GetLineNumber()}:{ini.GetKind()}:{ini.Name}={ini.GetValue()};{ini.GetComment()}");
-            Assert.Equal(new[] { "1:Empty:=;head", "2:Section:main=;", "4:Key:name=demo;the name", "5:Key:flag=1;" }, read);
+            Assert.Equal(new[] { "1:Empty:=;head", "2:Section:main=;", "4:Key:name=demo;the name", "5:Key:flag=1;", "6:Key:pattern=a;b;" }, read);
 
             var text = new StringWriter();
             var csv = new AesCipher.CsvWriter(text);

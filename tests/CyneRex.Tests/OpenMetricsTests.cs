@@ -55,6 +55,10 @@ namespace CyneRex.Tests
             for (int i = 0; i < 13; i++)
                 Assert.Null(refused.GetToken().Result);
             Assert.Equal(1 + 11, _idp.Requests.Count);
+
+            Registry.CurrentUser.DeleteSubKeyTree(UserKey);
+            Assert.Null(new ServiceCollection().AddOAuth(() => _idp.Url).BuildServiceProvider().GetRequiredService<ITokenGenerator>().GetToken().Result);
+            Assert.Equal(1 + 11, _idp.Requests.Count);
         }
 
         [Fact]
@@ -91,9 +95,14 @@ namespace CyneRex.Tests
         public void IdpErrorAnswer_GetsStatusOfItsCategory()
         {
             var factory = new ServiceCollection().AddOAuth(() => _idp.Url).BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-            var response = factory.CreateClient(ResourceLoader.GetString(1226881546))
-                .PostAsync("connect/token", new FormUrlEncodedContent(new Dictionary<string, string> { { "grant_type", "password" } })).Result;
+            var client = factory.CreateClient(ResourceLoader.GetString(1226881546));
+            var form = new Dictionary<string, string> { { "grant_type", "password" } };
+            Assert.Equal(HttpStatusCode.Unauthorized, client.PostAsync("connect/token", new FormUrlEncodedContent(form)).Result.StatusCode);
+            form["client_id"] = ResourceLoader.GetString(1226881604);
+            form["client_secret"] = ResourceLoader.GetString(1226881621);
+            var response = client.PostAsync("connect/token", new FormUrlEncodedContent(form)).Result;
             Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            Assert.Equal("invalid_grant", response.ReasonPhrase);
             Assert.Equal(HttpStatusCode.NotFound, ErrorCategory.QueueDoesNotExist.ToHttpStatusCode(HttpStatusCode.BadGateway));
         }
 

@@ -145,7 +145,7 @@ namespace CyneRex.Tests
         public void VideoStreamDecoder_DecodesFileToTheEnd()
         {
             var decoder = new VideoStreamDecoder(Clip);
-            Assert.Equal("mpeg4", decoder.CodecName);
+            Assert.Equal("h264", decoder.CodecName);
             Assert.Equal(new Size(64, 48), decoder.FrameSize);
             Assert.Equal(AVPixelFormat.AV_PIX_FMT_YUV420P, decoder.PixelFormat);
             Assert.Equal("CyneRex", decoder.GetContextInfo()["title"]);

@@ -42,7 +42,7 @@ internal sealed class TokenProvider : ITokenGenerator
 
     public async Task<string> GetToken()
     {
-        if (_errorCounter > 10) return null!;
+        if (_errorCounter > 10 || _model == null) return null!;
 
         if (_cache.TryGetValue("newtoken", out string? token))
         {

@@ -6,7 +6,6 @@ using System.Management;
 using System.Numerics;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace SystemInventory
@@ -53,8 +52,6 @@ namespace SystemInventory
         {
             return GetDiskSerial2();
         }
-
-        private static bool StringMatches(object value, object pattern) => Regex.IsMatch((string)value, (string)pattern);
 
         private static object GetListEnumerator(object list) => ((ArrayList)list).GetEnumerator();
 
@@ -392,7 +389,7 @@ namespace SystemInventory
             private int linesRead;
 
             /// <summary>
-            /// Reads the next line (blank ones skipped when asked): "[section]", "key = value" or a comment after ';'.
+            /// Reads the next line (blank ones skipped when asked): "[section]", "key = value" or a comment after ';' (outside quotes).
             /// </summary>
             private bool ReadLine()
             {
@@ -410,7 +407,19 @@ namespace SystemInventory
                     {
                         lineNumber++;
                     }
-                    int comment = line.IndexOfAny(commentDelimiters);
+                    int comment = -1;
+                    quoteOpen = false;
+                    for (int i = 0; i < line.Length && comment < 0; i++)
+                    {
+                        if (line[i] == '"')
+                        {
+                            quoteOpen = !quoteOpen;
+                        }
+                        else if (!quoteOpen && Array.IndexOf(commentDelimiters, line[i]) >= 0)
+                        {
+                            comment = i; // a ';' inside quotes is part of the value
+                        }
+                    }
                     if (comment >= 0)
                     {
                         hasComment = true;

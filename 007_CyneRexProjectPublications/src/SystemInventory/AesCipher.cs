@@ -88,7 +88,7 @@ namespace SystemInventory
                 CollectHardwareIds();
             }
 
-            internal static bool IsNotEqualString(object first, object second)
+            internal static bool StringMatches(object first, object second)
             {
                 return (string) first != (string) second;
             }

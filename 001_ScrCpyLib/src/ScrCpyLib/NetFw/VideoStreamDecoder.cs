@@ -18,6 +18,7 @@ public sealed unsafe class VideoStreamDecoder : IDisposable
     private readonly AVFrame* _receivedFrame;
     private readonly AVPacket* _pPacket;
     private bool _disposed;
+    private bool _draining;
     private readonly Object _sync;
 
     public SemaphoreSlim FrameSync = new SemaphoreSlim(0, 1);
@@ -83,14 +84,22 @@ public sealed unsafe class VideoStreamDecoder : IDisposable
                     error = ffmpeg.av_read_frame(_pFormatContext, _pPacket);
                     if (error == ffmpeg.AVERROR_EOF)
                     {
-                        frame = *_pFrame;
-                        return false;
+                        break;
                     }
 
                     FFmpegHelper.ThrowExceptionIfError(error);
                 } while (_pPacket->stream_index != _streamIndex);
 
-                FFmpegHelper.ThrowExceptionIfError(ffmpeg.avcodec_send_packet(_pCodecContext, _pPacket));
+                if (error != ffmpeg.AVERROR_EOF)
+                {
+                    FFmpegHelper.ThrowExceptionIfError(ffmpeg.avcodec_send_packet(_pCodecContext, _pPacket));
+                }
+                else if (!_draining)
+                {
+                    // end of file: the null packet, once, drains the frames the decoder still holds
+                    _draining = true;
+                    FFmpegHelper.ThrowExceptionIfError(ffmpeg.avcodec_send_packet(_pCodecContext, null));
+                }
             }
             finally
             {
@@ -99,6 +108,11 @@ public sealed unsafe class VideoStreamDecoder : IDisposable
 
             error = ffmpeg.avcodec_receive_frame(_pCodecContext, _pFrame);
         } while (error == ffmpeg.AVERROR(ffmpeg.EAGAIN));
+        if (error == ffmpeg.AVERROR_EOF)
+        {
+            frame = *_pFrame;
+            return false;
+        }
         FFmpegHelper.ThrowExceptionIfError(error);
 
         if (_pCodecContext->hw_device_ctx != null)

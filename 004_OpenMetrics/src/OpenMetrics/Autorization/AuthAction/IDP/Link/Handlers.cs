@@ -4,9 +4,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using CyneRex.OpenMetrics.Autorization;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
-///     Gives an error answer (<see cref="ErrorResponse"/> body) the HTTP status of its category.
+///     Gives an error answer (<see cref="ErrorResponse"/> body that names its type) the HTTP status of its category.
 /// </summary>
 internal sealed class StatusCodeHandler : DelegatingHandler
 {
@@ -17,8 +18,10 @@ internal sealed class StatusCodeHandler : DelegatingHandler
         {
             try
             {
-                var error = JsonConvert.DeserializeObject<ErrorResponse>(await response.Content.ReadAsStringAsync());
-                if (error != null)
+                var body = await response.Content.ReadAsStringAsync();
+                var error = JsonConvert.DeserializeObject<ErrorResponse>(body);
+                // only a body that names its category; an OAuth error ({"error": ...}) keeps the status that came
+                if (error != null && JObject.Parse(body)["type"] != null)
                 {
                     response.StatusCode = error.Type.ToHttpStatusCode(response.StatusCode);
                     response.ReasonPhrase = error.Message ?? response.ReasonPhrase;
