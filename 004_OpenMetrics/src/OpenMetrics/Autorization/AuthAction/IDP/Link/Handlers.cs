@@ -18,11 +18,11 @@ internal sealed class StatusCodeHandler : DelegatingHandler
         {
             try
             {
-                var body = await response.Content.ReadAsStringAsync();
-                var error = JsonConvert.DeserializeObject<ErrorResponse>(body);
+                var body = JObject.Parse(await response.Content.ReadAsStringAsync());
                 // only a body that names its category; an OAuth error ({"error": ...}) keeps the status that came
-                if (error != null && JObject.Parse(body)["type"] != null)
+                if (body["type"] != null)
                 {
+                    var error = body.ToObject<ErrorResponse>();
                     response.StatusCode = error.Type.ToHttpStatusCode(response.StatusCode);
                     response.ReasonPhrase = error.Message ?? response.ReasonPhrase;
                 }
