@@ -88,8 +88,8 @@ namespace CyneRex.Tests
                             {
                                 var stream = client.GetStream();
                                 var head = new StringBuilder();
-                                while (!head.ToString().EndsWith("\r\n\r\n"))
-                                    head.Append((char)stream.ReadByte());
+                                for (int b; !head.ToString().EndsWith("\r\n\r\n") && (b = stream.ReadByte()) >= 0;)
+                                    head.Append((char)b);
                                 var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                                 var auth = lines.FirstOrDefault(l => l.StartsWith("Proxy-Authorization:", StringComparison.OrdinalIgnoreCase));
                                 byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"test\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
@@ -103,9 +103,9 @@ namespace CyneRex.Tests
                             }
                         }
                     }
-                    catch (SocketException)
+                    catch (Exception)
                     {
-                        // stopped
+                        // stopped (or a request it couldn't hand on: the test sees nothing recorded)
                     }
                 }) { IsBackground = true }.Start();
             }
