@@ -92,6 +92,10 @@ namespace HttpExecutor
                 {
                     this.IsError = true;
                     this.ResultError = this.GetFullMessage(ex);
+                    if (this.TmpResultPath != null)
+                    {
+                        File.Delete(this.TmpResultPath);
+                    }
                     NormalLog.Debug(ex, "Execute " + this.Data?.TargetAddress);
                 }
                 finally
@@ -183,7 +187,7 @@ namespace HttpExecutor
                     }
 
                     using (var cancel = new CancellationTokenSource(this.Data.Timeout))
-                    using (new Timer(_ => { if (this.Data.IsAborted) cancel.Cancel(); }, null, 50, 50))
+                    using (new Timer(_ => { if (this.Data.IsAborted) try { cancel.Cancel(); } catch (ObjectDisposedException) { } }, null, 50, 50))
                     {
                         try
                         {

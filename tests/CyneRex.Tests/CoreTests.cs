@@ -251,12 +251,14 @@ namespace CyneRex.Tests
             Assert.Throws<ObjectDisposedException>(() => first.GetHttpClient().GetAsync(_server.Url + "page").GetAwaiter().GetResult());
             var fresh = pool.GetHttp(data);
             Assert.NotSame(first, fresh);
+            var overflow = pool.GetHttp(data);
             pool.ReturnHttp(fresh, data);
 
             File.WriteAllLines(Path.Combine(_folder, SettingsStore.FileName), new[] { "[HttpSettings]", "ConnectionPooling.ConnectionTimeoutSeconds=0" });
             Thread.Sleep(20);
             cleanup.Invoke(pool, new object[] { null });
             Assert.NotSame(fresh, pool.GetHttp(data));
+            Assert.Equal(HttpStatusCode.OK, overflow.GetHttpClient().GetAsync(_server.Url + "page").GetAwaiter().GetResult().StatusCode);
 
             File.WriteAllLines(Path.Combine(_folder, SettingsStore.FileName), new[] { "[HttpSettings]", "ConnectionPooling.EnableConnectionPooling=false" });
             cleanup.Invoke(pool, new object[] { null });

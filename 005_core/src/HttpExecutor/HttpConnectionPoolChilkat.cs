@@ -42,7 +42,7 @@ namespace HttpExecutor
 					return CreateNewConnectionObject();
 				}
 				// Build consistent key: thread + proxy
-				string connectionKey = BuildConnectionKey(data.ProxyAddress + data.ProxyPort.ToString(), data.TargetAddress, data.UserAgent, threadKey, data.ProxyLogin, data.ProxyPassword);
+				string connectionKey = BuildConnectionKey(data.ProxyAddress + ":" + data.ProxyPort.ToString(), data.TargetAddress, data.UserAgent, threadKey, data.ProxyLogin, data.ProxyPassword);
 
 				HttpConnectionObject httpConnectionObject;
 
@@ -76,6 +76,11 @@ namespace HttpExecutor
 					string randomKey = Guid.NewGuid().ToString();
 					var fresh = CreateNewConnectionObject(threadKey, randomKey); // ключ не важен
 					fresh.SetInUse(true);
+					var keysForThread = ThreadToConnections.GetOrAdd(threadKey, _ => new List<string>());
+					lock (keysForThread)
+					{
+						keysForThread.Add(randomKey);
+					}
 					TryAddToPool(fresh); // если в гонке не добалось — ок
 					return fresh;
 				}
@@ -115,6 +120,11 @@ namespace HttpExecutor
 					{
 						httpConnectionObject.SetInUse(false);
 						httpConnectionObject.SetLastUsedTicks(DateTime.Now.Ticks);
+					}
+					else
+					{
+						http.CloseAllConnections();
+						http.Dispose();
 					}
 				}
 			}
@@ -188,7 +198,7 @@ namespace HttpExecutor
 				Log.Trace(e, $"Failed to get the root URL");
 			}
 
-			string connectionKey = $"{threadId}{proxyUrl}{targetUrl}{userAgent}{ProxyLogin}{ProxyPassword}";
+			string connectionKey = $"{threadId}|{proxyUrl}|{targetUrl}|{userAgent}|{ProxyLogin}|{ProxyPassword}";
 			// Thread-keyed index
 			var keysForThread = ThreadToConnections.GetOrAdd(threadId, _ => new List<string>());
 			lock (keysForThread)
@@ -268,16 +278,19 @@ namespace HttpExecutor
 				long now = DateTime.Now.Ticks;
 				long cutoff = now - (keepAliveIdleSec * 10000000L);
 
-				var candidates = releasedConnections.Values
-					.Where(o => !o.IsInUse() && o.GetLastUsedTicks() < cutoff)
-					.ToList();
-
-				foreach (var obj in candidates)
+				lock (_lockObject)
 				{
-					CloseIdleObject(obj);
-				}
+					var candidates = releasedConnections.Values
+						.Where(o => !o.IsInUse() && o.GetLastUsedTicks() < cutoff)
+						.ToList();
 
-				candidates.Clear();
+					foreach (var obj in candidates)
+					{
+						CloseIdleObject(obj);
+					}
+
+					candidates.Clear();
+				}
 			}
 			catch (Exception ex)
 			{

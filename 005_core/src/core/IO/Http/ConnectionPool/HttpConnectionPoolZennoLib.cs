@@ -71,7 +71,7 @@ public sealed class HttpConnectionPoolZennoLib
             // Создаем уникальный идентификатор для этого вызова
             string host = data.ProxyAddress;
             int num = data.ProxyPort;
-            var proxy = host + num.ToString();
+            var proxy = host + ":" + num.ToString();
             string str2 = data.TargetAddress;
             string userAgent = data.UserAgent;
             string proxyLogin = data.ProxyLogin;
@@ -106,6 +106,10 @@ public sealed class HttpConnectionPoolZennoLib
             }
             
             connection = this.CreateHttpConnectionObject(data, System.Guid.NewGuid().ToString());
+            connection.SetInUse(true);
+            List<string> keys = this._threadConnections.GetOrAdd(threadId, new List<string>());
+            lock (keys)
+                keys.Add(connection.GetKey());
             this.TryAddToPool(connection);
             return connection;
             
@@ -183,6 +187,11 @@ public sealed class HttpConnectionPoolZennoLib
                 {
                     httpConnectionObject.SetInUse(false);
                     httpConnectionObject.SetLastUsedTicks(DateTime.Now.Ticks);
+                }
+                else
+                {
+                    httpConnectionObject.GetHttpClient().Dispose();
+                    httpConnectionObject.GetProxyHandler()?.Dispose();
                 }
             }
             finally
@@ -277,7 +286,7 @@ public sealed class HttpConnectionPoolZennoLib
         }
 
         string key =
-            threadId.ToString() + clientHost + targetHost + userAgent + proxyLogin + proxyPassword;
+            string.Join("|", threadId, clientHost, targetHost, userAgent, proxyLogin, proxyPassword);
         List<string> list = this._threadConnections.GetOrAdd(threadId, new List<string>());
         lock (list)
         {
@@ -316,14 +325,17 @@ public sealed class HttpConnectionPoolZennoLib
         try
         {
             var timeoutTicks = now.Ticks - (long)this._connectionTimeoutSeconds * 10000000L;
-            var connectionsToRemove = this._activeConnections.Values
-                .Where(c => !c.IsInUse() && c.GetLastUsedTicks() < timeoutTicks)
-                .ToList();
+            lock (this._connectionLock)
+            {
+                var connectionsToRemove = this._activeConnections.Values
+                    .Where(c => !c.IsInUse() && c.GetLastUsedTicks() < timeoutTicks)
+                    .ToList();
 
-            foreach (var connectionToRemove in connectionsToRemove)
-                this.RemoveConnection(connectionToRemove);
+                foreach (var connectionToRemove in connectionsToRemove)
+                    this.RemoveConnection(connectionToRemove);
 
-            connectionsToRemove.Clear();
+                connectionsToRemove.Clear();
+            }
         }
         catch (Exception ex)
         {
