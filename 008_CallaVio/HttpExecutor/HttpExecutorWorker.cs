@@ -57,7 +57,10 @@ namespace CommonTypes.HttpExecutor
         public (uint, bool) GetStatus()
         {
             long limitMb = GlobalSettings.Settings.ReadSetting<int>("ZennoPoster", "Http", "WorkerMemoryLimitMb", 1024, false);
-            return (_workerId, Process.GetCurrentProcess().PrivateMemorySize64 > limitMb * 1024 * 1024);
+            using (var process = Process.GetCurrentProcess())
+            {
+                return (_workerId, process.PrivateMemorySize64 > limitMb * 1024 * 1024);
+            }
         }
 
         public void IsAlive()

@@ -72,7 +72,10 @@ namespace CommonTypes.HttpExecutor
         {
             try
             {
-                return !Process.GetProcessById(pid).HasExited;
+                using (var process = Process.GetProcessById(pid))
+                {
+                    return !process.HasExited;
+                }
             }
             catch (ArgumentException)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -12,6 +13,7 @@ using CommonTypes.HttpExecutor;
 using CyneRex.EventArguments.TrafficMonitor;
 using CyneRex.Stubs;
 using Global.Browser;
+using Global.WcfHelpers;
 using NLog;
 using NLog.Targets;
 using Xunit;
@@ -74,6 +76,23 @@ namespace CyneRex.Tests
                 Assert.Equal(new[] { "request " + site.Url, "response 200" }, recording.Traffic);
                 Assert.Equal((3u, false), worker.GetStatus());
             }
+        }
+
+        [Fact]
+        public void ResourceExecutor_KillsUnresponsiveWorker_ItsTasksFail()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var sleeper = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
+            var factory = new ChannelFactory<IHttpExecutorWorker>(new BasicHttpBinding(), "http://127.0.0.1:1/");
+            var worker = new WorkerInfo { WorkerId = 4000000000, Process = sleeper, State = WorkerState.Active, WcfConnection = new WcfKeeper<IHttpExecutorWorker>(factory, factory.CreateChannel()) };
+            var task = new WorkerTask(worker.WorkerId);
+            ((ConcurrentDictionary<Guid, WorkerTask>)typeof(ResourceExecutor).GetField("_awaitableTasks", flags).GetValue(ResourceExecutor.Instance)).TryAdd(Guid.NewGuid(), task);
+            ((ConcurrentDictionary<uint, WorkerInfo>)typeof(ResourceExecutor).GetField("_workers", flags).GetValue(ResourceExecutor.Instance)).TryAdd(worker.WorkerId, worker);
+
+            // the watcher finds it unresponsive, marks it Dead and ends its process
+            Assert.True(sleeper.WaitForExit(10000));
+            typeof(ResourceExecutor).GetMethod("ProcessDeadWorkers", flags).Invoke(ResourceExecutor.Instance, null);
+            Assert.Equal("worker process died", task.TaskCompletionSource.Task.Result.error);
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace CommonTypes.HttpExecutor
             {
                 try
                 {
-                    CancellationTokenSource cts = new CancellationTokenSource(GettingActiveWatcherTimeout);
+                    using var cts = new CancellationTokenSource(GettingActiveWatcherTimeout);
                     await WaitForActiveWorkerAsync(cts.Token);
 
                     // 处理关闭中的工作进程
@@ -188,6 +188,15 @@ namespace CommonTypes.HttpExecutor
                     {
                         _log.Warn($"ResourceExecutor: Worker {deadWorker.WorkerId} is unresponsive or its process is dead, marking as Dead");
                         deadWorker.State = WorkerState.Dead;
+
+                        try
+                        {
+                            deadWorker.Process?.Kill();
+                        }
+                        catch (Exception ex)
+                        {
+                            _log.Debug(ex, $"ResourceExecutor: Error killing worker process {deadWorker.WorkerId}");
+                        }
                     }
                 }
 
@@ -365,6 +374,8 @@ namespace CommonTypes.HttpExecutor
                 if (_awaitableTasks.Values.Count(t => t.WorkerId == worker.WorkerId) == 0)
                 {
                     _workers.TryRemove(worker.WorkerId, out _);
+                    worker.WcfConnection?.Dispose();
+                    worker.Process?.Dispose();
                     _log.Info($"ResourceExecutor: Removed dead worker {worker.WorkerId} from collection");
                 }
             }
@@ -482,7 +493,7 @@ namespace CommonTypes.HttpExecutor
             try
             {
                 // 获取活动的工作进程
-                var cts = new CancellationTokenSource(GettingActiveWatcherTimeout);
+                using var cts = new CancellationTokenSource(GettingActiveWatcherTimeout);
                 var worker = await WaitForActiveWorkerAsync(cts.Token);
                 if (worker == null || worker.WcfConnection == null)
                 {
@@ -668,13 +679,13 @@ namespace CommonTypes.HttpExecutor
         /// <param name="error"></param>
         public void SetResult(Guid guid, string result, byte[] bytes, int respCode, bool timeoutExpired, string cookie, string error, byte[] cookieBytes)
         {
-            if (!_awaitableTasks.ContainsKey(guid))
+            if (!_awaitableTasks.TryGetValue(guid, out var task))
             {
                 _log.Debug($"wtf, no such guid is present in ResourceExecutor.SetResult");
                 return;
             }
 
-            _awaitableTasks[guid].TaskCompletionSource.SetResult((result, bytes, respCode, timeoutExpired, cookie, error, cookieBytes));
+            task.TaskCompletionSource.TrySetResult((result, bytes, respCode, timeoutExpired, cookie, error, cookieBytes));
         }
 
         #endregion
