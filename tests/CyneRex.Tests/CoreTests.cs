@@ -51,6 +51,10 @@ namespace CyneRex.Tests
                         response.AppendHeader("Content-Disposition", "attachment; filename=\"report.pdf\"");
                         Write(response, "application/pdf", new byte[] { 37, 80, 68, 70 });
                         break;
+                    case "/long-name":
+                        response.AppendHeader("Content-Disposition", "attachment; filename=\"v." + new string('a', 300) + "\"");
+                        Write(response, "application/pdf", new byte[] { 37, 80, 68, 70 });
+                        break;
                     case "/img/picture":
                         Write(response, "image/png", new byte[] { 137, 80, 78, 71 });
                         break;
@@ -202,6 +206,8 @@ namespace CyneRex.Tests
             var report = Download(new ParseData { TargetAddress = _server.Url + "report", HttpClientSetting = client, DownloadsPath = downloads, Responce = ParseData.EnumResponceType.RESPONSE_FILE });
             Assert.Equal(Path.Combine(downloads, "report.pdf"), report.result);
             Assert.Equal(new byte[] { 37, 80, 68, 70 }, File.ReadAllBytes(report.result));
+            var longName = Download(new ParseData { TargetAddress = _server.Url + "long-name", HttpClientSetting = client, DownloadsPath = downloads, Responce = ParseData.EnumResponceType.RESPONSE_FILE });
+            Assert.Equal(Path.Combine(downloads, "v." + new string('a', 253)), longName.result);
 
             var picture = Download(new ParseData { TargetAddress = _server.Url + "img/picture", HttpClientSetting = client, DownloadsPath = downloads, Responce = ParseData.EnumResponceType.RESPONSE_BYPATH });
             Assert.EndsWith("\r\n\r\n" + Path.Combine(downloads, "picture.png"), picture.result);

@@ -9,7 +9,7 @@ namespace Global.FileSystem
     {
         /// <summary>
         /// A valid path for filePath in folder: characters a file name can't hold become replacement,
-        /// and a name longer than maxLength is cut (its extension kept).
+        /// and a name longer than maxLength is cut (its extension kept when shorter than maxLength).
         /// </summary>
         public string CreatePath(string filePath, string folder, string replacement, int maxLength)
         {
@@ -18,6 +18,10 @@ namespace Global.FileSystem
             if (name.Length > maxLength)
             {
                 string extension = Path.GetExtension(name);
+                if (extension.Length >= maxLength)
+                {
+                    extension = string.Empty;
+                }
                 name = name.Substring(0, maxLength - extension.Length) + extension;
             }
             return Path.Combine(folder, name);

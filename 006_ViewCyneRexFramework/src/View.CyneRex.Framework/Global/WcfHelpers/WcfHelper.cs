@@ -94,7 +94,7 @@ namespace Global.WcfHelpers
                     binding = pipe;
                     break;
                 case "net.tcp":
-                    var tcp = new NetTcpBinding(SecurityMode.None) { MaxConnections = maxConnections };
+                    var tcp = new NetTcpBinding(SecurityMode.Transport) { MaxConnections = maxConnections };
                     if (bufferSize > 0)
                     {
                         tcp.MaxReceivedMessageSize = tcp.MaxBufferPoolSize = tcp.MaxBufferSize = bufferSize;
