@@ -36,7 +36,7 @@ internal static class LoggerScopeExtensions
     {
         var scopes = values
             .Select(kv => logger.BeginScope(kv.Item1, kv.Item2))
-            .Aggregate((a, b) => DisposableJoiner.Join(a, b));
+            .Aggregate((IDisposable)ScopeStore.EmptyScope.Instance, (a, b) => DisposableJoiner.Join(a, b));
 
         return scopes;
     }
