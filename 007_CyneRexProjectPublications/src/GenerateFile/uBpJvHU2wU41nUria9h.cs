@@ -340,6 +340,7 @@ namespace MessageBoxDialog
 					linearGradientBrush.SetSigmaBellShape(0.7f);
 				}
 				e.Graphics.FillRectangle(linearGradientBrush, rectangle);
+				linearGradientBrush.Dispose();
 			}
 		}
 	}

@@ -195,7 +195,7 @@ namespace SystemInventory
             public bool ReadEntry()
             {
                 bool result = false;
-                if (state != ReaderState.EndOfFile || state != ReaderState.Closed)
+                if (state != ReaderState.EndOfFile && state != ReaderState.Closed)
                 {
                     state = ReaderState.Interactive;
                     result = ReadLine();
