@@ -152,6 +152,8 @@ public sealed unsafe class VideoStreamDecoder : IDisposable
             }
             var pFrame = _pFrame;
             ffmpeg.av_frame_free(&pFrame);
+            var receivedFrame = _receivedFrame;
+            ffmpeg.av_frame_free(&receivedFrame);
             var pPacket = _pPacket;
             ffmpeg.av_packet_free(&pPacket);
 
