@@ -108,6 +108,7 @@ namespace CyneRex.Communication.BaseService
                 catch (Exception e)
                 {
                     _log.Trace(e, $"Waiting connection to {typeof(TContract).Name}");
+                    factory?.Abort();
 
                     if ((DateTime.Now - waitTimestamp).TotalSeconds > waitTotalSec)
                     {

@@ -69,7 +69,7 @@ namespace CyneRex.Communication.BaseService
             }
             catch (Exception e)
             {
-                _log.Debug(e, $"Error in BaseServicePipeFactory.CreateBaseService {nameof(T)}");
+                _log.Debug(e, $"Error in BaseServicePipeFactory.CreateBaseService {typeof(T).Name}");
                 LogManager.Flush();
                 throw;
             }
@@ -158,11 +158,12 @@ namespace CyneRex.Communication.BaseService
                 }
                 catch (Exception e)
                 {
-                    _log.Trace(e, $"Waiting connection to {nameof(I)}");
+                    _log.Trace(e, $"Waiting connection to {typeof(I).Name}");
+                    factory?.Abort();
 
                     if ((DateTime.Now - waitTimestamp).TotalSeconds > loadBaseTimeoutSec)
                     {
-                        _log.Error(e, $"Error connect to {nameof(I)}");
+                        _log.Error(e, $"Error connect to {typeof(I).Name}");
                         return false;
                     }
 
