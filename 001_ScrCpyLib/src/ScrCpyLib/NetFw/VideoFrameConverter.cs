@@ -1,13 +1,11 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using FFmpeg.AutoGen;
 
 namespace ScrCpyLib;
 
 public sealed unsafe class VideoFrameConverter : IDisposable
 {
-    private readonly IntPtr _convertedFrameBufferPtr;
     private readonly Size _destinationSize;
     private readonly SwsContext* _pConvertContext;
     private readonly AVFrame* _convertedFrame;
@@ -42,7 +40,6 @@ public sealed unsafe class VideoFrameConverter : IDisposable
                 ffmpeg.av_frame_free(convertedFrame);
             }
         }
-        Marshal.FreeHGlobal(_convertedFrameBufferPtr);
         ffmpeg.sws_freeContext(_pConvertContext);
     }
 

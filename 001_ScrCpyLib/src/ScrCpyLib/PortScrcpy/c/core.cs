@@ -2,10 +2,7 @@ using System;
 using System.Text;
 using static ScrCpyLib.WinAPi;
 using System.Net.Sockets;
-using System.Linq;
-using static ScrCpyLib.port_scrcpy.c.net;
 using static ScrCpyLib.port_scrcpy.c.log;
-using NLog;
 
 namespace ScrCpyLib.port_scrcpy.c
 {
@@ -159,16 +156,16 @@ namespace ScrCpyLib.port_scrcpy.c
             {
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_SWIPE_EVENT:
                     {
-                        write_position(buf, 1, (msg.inject_swipe_event.startPoint));
-                        write_position(buf, 9, (msg.inject_swipe_event.endPoint));
-                        buffer_util.buffer_write32be(buf, 17, (msg.inject_swipe_event.duration));
+                        write_position(buf, 1, msg.inject_swipe_event.startPoint);
+                        write_position(buf, 9, msg.inject_swipe_event.endPoint);
+                        buffer_util.buffer_write32be(buf, 17, msg.inject_swipe_event.duration);
 
                         return 21;
                     }
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_LONG_SWIPE_EVENT:
                     {
-                        write_position(buf, 1, (msg.inject_swipe_event.startPoint));
-                        write_position(buf, 9, (msg.inject_swipe_event.endPoint));
+                        write_position(buf, 1, msg.inject_swipe_event.startPoint);
+                        write_position(buf, 9, msg.inject_swipe_event.endPoint);
                         buffer_util.buffer_write32be(buf, 17, msg.inject_swipe_event.duration);
                         buffer_util.buffer_write32be(buf, 21, msg.inject_swipe_event.tapDuration);
 
@@ -178,7 +175,7 @@ namespace ScrCpyLib.port_scrcpy.c
                     write_position(buf, 1, msg.inject_swipe_curved_event.startPoint);
                     write_position(buf, 9, msg.inject_swipe_curved_event.pivotPoint);
                     write_position(buf, 17, msg.inject_swipe_curved_event.endPoint);
-                    buffer_util.buffer_write32be(buf, 25, (msg.inject_swipe_curved_event.duration));
+                    buffer_util.buffer_write32be(buf, 25, msg.inject_swipe_curved_event.duration);
 
                     return 29;
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_LONG_SWIPE_CURVED_EVENT:
@@ -190,11 +187,11 @@ namespace ScrCpyLib.port_scrcpy.c
 
                     return 33;
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_TWO_FINGER_EVENT:
-                    write_position(buf, 1, (msg.inject_swipe_two_finger_event.startPoint1));
-                    write_position(buf, 9, (msg.inject_swipe_two_finger_event.endPoint1));
-                    write_position(buf, 17, (msg.inject_swipe_two_finger_event.startPoint2));
-                    write_position(buf, 25, (msg.inject_swipe_two_finger_event.endPoint2));
-                    buffer_util.buffer_write32be(buf, 33, (msg.inject_swipe_two_finger_event.duration));
+                    write_position(buf, 1, msg.inject_swipe_two_finger_event.startPoint1);
+                    write_position(buf, 9, msg.inject_swipe_two_finger_event.endPoint1);
+                    write_position(buf, 17, msg.inject_swipe_two_finger_event.startPoint2);
+                    write_position(buf, 25, msg.inject_swipe_two_finger_event.endPoint2);
+                    buffer_util.buffer_write32be(buf, 33, msg.inject_swipe_two_finger_event.duration);
 
                     return 37;
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_KEYCODE:
@@ -220,8 +217,8 @@ namespace ScrCpyLib.port_scrcpy.c
                 case control_msg_type.CONTROL_MSG_TYPE_INJECT_TOUCH_EVENT:
                     {
                         buf[1] = (byte)msg.inject_touch_event.action;
-                        buffer_util.buffer_write64be(buf, 2, (msg.inject_touch_event.pointer_id));
-                        write_position(buf, 10, (msg.inject_touch_event.position));
+                        buffer_util.buffer_write64be(buf, 2, msg.inject_touch_event.pointer_id);
+                        write_position(buf, 10, msg.inject_touch_event.position);
                         ushort pressure = to_fixed_point_16(msg.inject_touch_event.pressure);
                         buffer_util.buffer_write16be(buf, 22, pressure);
                         buffer_util.buffer_write32be(buf, 24, (UInt32)msg.inject_touch_event.action_button);
@@ -263,16 +260,16 @@ namespace ScrCpyLib.port_scrcpy.c
 
         private static void write_position(byte[] buf, int startIndex, position position)
         {
-            buffer_util.buffer_write32be(buf, startIndex, (UInt32)position.point.x);
-            buffer_util.buffer_write32be(buf, (startIndex + 4), (UInt32)position.point.y);
-            buffer_util.buffer_write16be(buf, (startIndex + 8), position.screen_size.width);
-            buffer_util.buffer_write16be(buf, (startIndex + 10), position.screen_size.height);
+            buffer_util.buffer_write32be(buf, startIndex, position.point.x);
+            buffer_util.buffer_write32be(buf, startIndex + 4, position.point.y);
+            buffer_util.buffer_write16be(buf, startIndex + 8, position.screen_size.width);
+            buffer_util.buffer_write16be(buf, startIndex + 10, position.screen_size.height);
         }
 
         private static void write_position(byte[] buf, int startIndex, point point)
         {
             buffer_util.buffer_write32be(buf, startIndex, point.x);
-            buffer_util.buffer_write32be(buf, (startIndex + 4), point.y);
+            buffer_util.buffer_write32be(buf, startIndex + 4, point.y);
         }
 
         private static UInt16 to_fixed_point_16(float f)
