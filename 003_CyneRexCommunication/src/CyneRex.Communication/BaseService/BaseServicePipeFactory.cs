@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Threading;
 using NLog;
 using CyneRex.CommunicationInterfaces;
-using CyneRex.Communication.Properties;
 
 namespace CyneRex.Communication.BaseService
 {

@@ -4,7 +4,6 @@ using Global;
 using NLog;
 using System.Threading;
 using CyneRex.CommunicationInterfaces;
-using CyneRex.Communication.Properties;
 
 namespace CyneRex.Communication.BaseService
 {
@@ -28,8 +27,6 @@ namespace CyneRex.Communication.BaseService
             where TImpl : class, TContract
             where TContract : class, IPipeService
         {
-            host = null;
-
             host = new ServiceHost(typeof(TImpl), new Uri(baseUrl + serviceKey));
 
             var binding = CreateBinding(GetBufferSize());
@@ -58,8 +55,6 @@ namespace CyneRex.Communication.BaseService
             {
                 throw new ArgumentNullException("instance");
             }
-
-            host = null;
 
             host = new ServiceHost(instance, new Uri(baseUrl + serviceKey));
 
