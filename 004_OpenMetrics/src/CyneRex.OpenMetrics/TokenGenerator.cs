@@ -58,7 +58,7 @@ internal sealed class TokenProvider : ITokenGenerator
             var exp = unpackedToken.ValidTo;
             var refreshAt = exp.AddSeconds(-30);
             if (_userCredentialInMemory == null)
-                GetBase64String(unpackedToken.Claims.FirstOrDefault(IsClientTokenClaim)?.Value);
+                ProtectClientId(unpackedToken.Claims.FirstOrDefault(IsClientTokenClaim)?.Value);
             _cache.Set("newtoken", token, (DateTimeOffset)refreshAt);
 
             _errorCounter = 0;
@@ -93,7 +93,7 @@ internal sealed class TokenProvider : ITokenGenerator
         return credentials;
     }
 
-    private void GetBase64String(string? clientId)
+    private void ProtectClientId(string? clientId)
     {
         if (string.IsNullOrEmpty(clientId))
             return;

@@ -46,13 +46,13 @@ public sealed class BatchUploadOptions
 /// </summary>
 internal sealed class AmplitudeEventQueue
 {
-    private readonly ConcurrentQueue<AnalyticsEvent2> _events = new();
+    private readonly ConcurrentQueue<AmplitudeEvent> _events = new();
 
-    public void Enqueue(AnalyticsEvent2 analyticsEvent) => _events.Enqueue(analyticsEvent);
+    public void Enqueue(AmplitudeEvent analyticsEvent) => _events.Enqueue(analyticsEvent);
 
-    public IReadOnlyList<AnalyticsEvent2> DequeueBatch(int maxCount)
+    public IReadOnlyList<AmplitudeEvent> DequeueBatch(int maxCount)
     {
-        var batch = new List<AnalyticsEvent2>();
+        var batch = new List<AmplitudeEvent>();
         while (batch.Count < maxCount && _events.TryDequeue(out var analyticsEvent))
         {
             batch.Add(analyticsEvent);
@@ -82,7 +82,7 @@ internal sealed class AmplitudeProducer : IAmplitudeProducer
 
     public void Produce(IMetricSample sample)
     {
-        _queue.Enqueue(new AnalyticsEvent2
+        _queue.Enqueue(new AmplitudeEvent
         {
             UserId = _staticInfo.UserId,
             EventType = sample.GetName(),
@@ -205,7 +205,7 @@ internal sealed class BatchUploadService : IHostedService
 
     private async Task UploadAsync()
     {
-        IReadOnlyList<AnalyticsEvent2> events;
+        IReadOnlyList<AmplitudeEvent> events;
         while ((events = _queue.DequeueBatch(_options.WorkingFactor)).Count > 0)
         {
             try

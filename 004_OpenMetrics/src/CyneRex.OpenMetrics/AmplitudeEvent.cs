@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 ///     Analytics event payload.
 /// </summary>
-internal sealed class AnalyticsEvent2
+internal sealed class AmplitudeEvent
 {
     [Newtonsoft.Json.JsonProperty("user_id")]
     public string? UserId { get; set; }

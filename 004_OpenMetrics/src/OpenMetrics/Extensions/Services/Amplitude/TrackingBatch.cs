@@ -7,7 +7,7 @@ internal sealed class TrackingBatch
     public string ApiKey { get; set; }
 
     [JsonProperty("events")]
-    public IReadOnlyList<AnalyticsEvent2> Events { get; set; }
+    public IReadOnlyList<AmplitudeEvent> Events { get; set; }
 
     [JsonProperty("options")]
     public object Options { get; set; }
