@@ -25,7 +25,7 @@ namespace HttpExecutor
 
         public void DownloadDirectly(ParseData data, out string result, out byte[] bytes, out int respCode, out bool timeoutExpired, out string cookie, out string error, bool needThread = false, bool needDoEvents = false, Func<bool> checkFunc = null, bool useLegacyMultipartHandler = true)
         {
-            ResourceExecutorZennoLib.ResourceExecutorZL.DownloadDirectly(data, out result, out bytes, out respCode, out timeoutExpired, out cookie, out error, needThread, needDoEvents, checkFunc, useLegacyMultipartHandler);
+            ResourceExecutorZL.DownloadDirectly(data, out result, out bytes, out respCode, out timeoutExpired, out cookie, out error, needThread, needDoEvents, checkFunc, useLegacyMultipartHandler);
         }
 
         public sealed partial class ResourceExecutorZL
@@ -62,7 +62,7 @@ namespace HttpExecutor
 
             private static volatile int _instanceCounter;
 
-            private static bool bAwaytoAbort;
+            private static bool abortOnTimeout;
 
             private int _responseCode;
 
@@ -76,17 +76,17 @@ namespace HttpExecutor
 
             private readonly List<string> ckStr;
 
-            private static readonly Regex regexOne = new Regex(StringResolver.GetString(-1651904404));
+            private static readonly Regex contentTypeCharsetRegex = new Regex(StringResolver.GetString(-1651904404));
 
-            private static readonly Regex regexTwo = new Regex(StringResolver.GetString(-1651904439));
+            private static readonly Regex metaCharsetRegex = new Regex(StringResolver.GetString(-1651904439));
 
-            private static readonly Regex regexThree = new Regex(StringResolver.GetString(-1651904469));
+            private static readonly Regex headerLineRegex = new Regex(StringResolver.GetString(-1651904469));
 
-            private static readonly Regex regexFour = new Regex(StringResolver.GetString(-1651904511));
+            private static readonly Regex statusLineRegex = new Regex(StringResolver.GetString(-1651904511));
 
-            private static readonly Regex regexFive = new Regex(StringResolver.GetString(-1651903533));
+            private static readonly Regex setCookieRegex = new Regex(StringResolver.GetString(-1651903533));
 
-            private static readonly Regex regexSix = new Regex(StringResolver.GetString(-1651903567));
+            private static readonly Regex urlRootRegex = new Regex(StringResolver.GetString(-1651903567));
 
             static ResourceExecutorZL()
             {
@@ -100,7 +100,7 @@ namespace HttpExecutor
                 }
                 if (GlobalSettings.Settings != null)
                 {
-                    bAwaytoAbort = GlobalSettings.Settings.ReadSetting<bool>(StringResolver.GetString(-1651903454), StringResolver.GetString(-1651903472), StringResolver.GetString(-1651903459), true, false);
+                    abortOnTimeout = GlobalSettings.Settings.ReadSetting<bool>(StringResolver.GetString(-1651903454), StringResolver.GetString(-1651903472), StringResolver.GetString(-1651903459), true, false);
                 }
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(delegate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
                 {
@@ -225,16 +225,14 @@ namespace HttpExecutor
             {
                 get
                 {
-                    string text = null;
                     StringBuilder stringBuilder = new StringBuilder();
-                    foreach (string text2 in this.ckStr)
+                    foreach (string cookie in this.ckStr)
                     {
-                        text = text2;
                         if (stringBuilder.Length > 0)
                         {
                             stringBuilder.Append(StringResolver.GetString(-1651903610));
                         }
-                        stringBuilder.Append(text);
+                        stringBuilder.Append(cookie);
                     }
                     return stringBuilder.ToString();
                 }
@@ -242,38 +240,31 @@ namespace HttpExecutor
 
             protected void OnRequestTraffic(RequestNotifyEventArgs args, ParseData data)
             {
-                TrafficNotifier trafficNotifier = TrafficNotifier.ge;
-                RequestNotifyEventArgs requestArgs = args;
-                ParseData parseData = data;
-                trafficNotifier.gq(requestArgs, parseData);
+                TrafficNotifier.Instance.NotifyRequest(args, data);
             }
 
             protected void OnResponseTraffic(ResponseNotifyEventArgs args, ParseData data)
             {
-                TrafficNotifier trafficNotifier = TrafficNotifier.ge;
-                ResponseNotifyEventArgs responseArgs = args;
-                ParseData parseData = data;
-                trafficNotifier.gr(responseArgs, parseData);
+                TrafficNotifier.Instance.NotifyResponse(args, data);
             }
 
             public static void DownloadDirectly(ParseData data, out string result, out byte[] bytes, out int respCode, out bool timeoutExpired, out string cookie, out string error, bool needThread = false, bool needDoEvents = false, Func<bool> fCheckFunc = null, bool useLegacyMultipartHandler = true)
             {
-                ResourceExecutorZennoLib.ResourceExecutorZL resourceExecutorZL = null;
-                ResourceExecutorZennoLib.ResourceExecutorZL.DownloadCheck downloadCheck = null;
+                ResourceExecutorZL resourceExecutorZL = null;
+                DownloadCheck downloadCheck = null;
                 if (fCheckFunc != null)
                 {
-                    downloadCheck = new ResourceExecutorZennoLib.ResourceExecutorZL.DownloadCheck(fCheckFunc.Invoke);
+                    downloadCheck = new DownloadCheck(fCheckFunc.Invoke);
                 }
                 try
                 {
                     timeoutExpired = false;
-                    ResourceExecutorZennoLib.ResourceExecutorZL resourceExecutorZL2 = new ResourceExecutorZennoLib.ResourceExecutorZL();
-                    resourceExecutorZL2.Data = data;
-                    resourceExecutorZL2.useLegacyMultipart = useLegacyMultipartHandler;
-                    resourceExecutorZL = resourceExecutorZL2;
+                    resourceExecutorZL = new ResourceExecutorZL();
+                    resourceExecutorZL.Data = data;
+                    resourceExecutorZL.useLegacyMultipart = useLegacyMultipartHandler;
                     if (needThread)
                     {
-                        ResourceExecutorZennoLib.ResourceExecutorZL.AsyncMethodCallerThread asyncMethodCallerThread = new ResourceExecutorZennoLib.ResourceExecutorZL.AsyncMethodCallerThread(resourceExecutorZL.ExecuteThread);
+                        AsyncMethodCallerThread asyncMethodCallerThread = new AsyncMethodCallerThread(resourceExecutorZL.ExecuteThread);
                         IAsyncResult asyncResult = asyncMethodCallerThread.BeginInvoke(needDoEvents, downloadCheck, null, null);
                         while (!asyncResult.IsCompleted)
                         {
@@ -314,10 +305,10 @@ namespace HttpExecutor
                             {
                                 case ParseData.EnumResponceType.RESPONSE_GENERALBYTES:
                                 case ParseData.EnumResponceType.RESPONSE_BYPATH:
-                                    resourceExecutorZL.ResultBytes = Enumerable.ToArray<byte>(resourceExecutorZL.GetResultCookieBytes());
+                                    resourceExecutorZL.ResultBytes = resourceExecutorZL.GetResultCookieBytes().ToArray();
                                     break;
                                 case ParseData.EnumResponceType.RESPONSE_LETTERANDBYTES:
-                                    resourceExecutorZL.ResultBytes = Enumerable.ToArray<byte>(Enumerable.Concat<byte>(Enumerable.Concat<byte>(resourceExecutorZL.GetResultCookieBytes(), Encoding.ASCII.GetBytes(StringResolver.GetString(-1651903209))), resourceExecutorZL.ResultBytes));
+                                    resourceExecutorZL.ResultBytes = resourceExecutorZL.GetResultCookieBytes().Concat(Encoding.ASCII.GetBytes(StringResolver.GetString(-1651903209))).Concat(resourceExecutorZL.ResultBytes).ToArray();
                                     break;
                             }
                         }
@@ -345,14 +336,14 @@ namespace HttpExecutor
                 }
             }
 
-            public void ExecuteThread(bool needDoEvents = false, ResourceExecutorZennoLib.ResourceExecutorZL.DownloadCheck checkFunc = null)
+            public void ExecuteThread(bool needDoEvents = false, DownloadCheck checkFunc = null)
             {
                 this.done = false;
                 new Thread(new ThreadStart(this.Execute)).Start();
-                int num = needDoEvents ? 50 : 15;
+                int interval = needDoEvents ? 50 : 15;
                 while (!this.done)
                 {
-                    Thread.Sleep(num);
+                    Thread.Sleep(interval);
                     if (checkFunc != null && checkFunc())
                     {
                         break;
@@ -390,46 +381,46 @@ namespace HttpExecutor
             private string GetPathFromHeader()
             {
                 string defaultFolderForDownloads = this.GetDefaultFolderForDownloads();
-                string text = string.Empty;
-                string text2 = string.Empty;
-                bool flag = false;
+                string filePath = string.Empty;
+                string ext = string.Empty;
+                bool nameFromHeader = false;
                 if (!string.IsNullOrEmpty(this.ResultHeader))
                 {
-                    string text3 = this.ResultHeader.ToLowerInvariant();
-                    if (text3.Contains(StringResolver.GetString(-1651900545)))
+                    string header = this.ResultHeader.ToLowerInvariant();
+                    if (header.Contains(StringResolver.GetString(-1651900545)))
                     {
                         Regex regex = new Regex(StringResolver.GetString(-1651900587));
-                        Match match = regex.Match(text3);
+                        Match match = regex.Match(header);
                         if (match.Success)
                         {
-                            text = this.FixName(match.Value);
-                            text = defaultFolderForDownloads + text;
-                            flag = true;
+                            filePath = this.FixName(match.Value);
+                            filePath = defaultFolderForDownloads + filePath;
+                            nameFromHeader = true;
                         }
                     }
-                    else if (text3.Contains(StringResolver.GetString(-1651900679)))
+                    else if (header.Contains(StringResolver.GetString(-1651900679)))
                     {
                         Regex regex2 = new Regex(StringResolver.GetString(-1651900690));
-                        MatchCollection matchCollection = regex2.Matches(text3);
+                        MatchCollection matchCollection = regex2.Matches(header);
                         if (matchCollection.Count > 0)
                         {
                             Match match2 = matchCollection[matchCollection.Count - 1];
                             if (match2.Success)
                             {
-                                string[] array = match2.Value.Trim().Split(new string[] { StringResolver.GetString(-1651904119) }, StringSplitOptions.RemoveEmptyEntries);
-                                if (array.Length == 2 && FileExtensions.Extensions.ContainsKey(array[0]))
+                                string[] mimeType = match2.Value.Trim().Split(new string[] { StringResolver.GetString(-1651904119) }, StringSplitOptions.RemoveEmptyEntries);
+                                if (mimeType.Length == 2 && FileExtensions.Extensions.ContainsKey(mimeType[0]))
                                 {
-                                    Tuple<string, string> tuple = FileExtensions.Extensions[array[0]].Find((Tuple<string, string> m) => m.Item1.Equals(array[1]));
+                                    Tuple<string, string> tuple = FileExtensions.Extensions[mimeType[0]].Find((Tuple<string, string> m) => m.Item1.Equals(mimeType[1]));
                                     if (tuple != null)
                                     {
-                                        text2 = tuple.Item2;
+                                        ext = tuple.Item2;
                                     }
                                 }
                             }
                         }
                     }
                 }
-                return this.CreateFullPath(flag, text2, text, defaultFolderForDownloads, false);
+                return this.CreateFullPath(nameFromHeader, ext, filePath, defaultFolderForDownloads, false);
             }
 
             private string GetPathFromUrl()
@@ -440,50 +431,50 @@ namespace HttpExecutor
 
             private string GetDefaultFolderForDownloads()
             {
-                string text = Path.GetTempPath();
+                string folder = Path.GetTempPath();
                 if (!string.IsNullOrEmpty(this.Data.DownloadsPath))
                 {
-                    text = this.Data.DownloadsPath;
+                    folder = this.Data.DownloadsPath;
                 }
-                if (!text.EndsWith(StringResolver.GetString(-1651900497)))
+                if (!folder.EndsWith(StringResolver.GetString(-1651900497)))
                 {
-                    text += StringResolver.GetString(-1651900497);
+                    folder += StringResolver.GetString(-1651900497);
                 }
-                if (!Directory.Exists(text))
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(text);
+                    Directory.CreateDirectory(folder);
                 }
-                return text;
+                return folder;
             }
 
-            private string CreateFullPath(bool bIsFromHeaderWasExt, string ext, string filePath, string Folder, bool needForce = false)
+            private string CreateFullPath(bool nameFromHeader, string ext, string filePath, string folder, bool needForce = false)
             {
-                if (!bIsFromHeaderWasExt)
+                if (!nameFromHeader)
                 {
                     Uri uri = new Uri(this.Data.TargetAddress);
-                    string text = Enumerable.LastOrDefault<string>(uri.Segments);
-                    string text2 = text;
-                    if (string.IsNullOrEmpty(text) || text == StringResolver.GetString(-1651904119))
+                    string lastSegment = uri.Segments.LastOrDefault();
+                    string fileName = lastSegment;
+                    if (string.IsNullOrEmpty(lastSegment) || lastSegment == StringResolver.GetString(-1651904119))
                     {
-                        text2 = this.Data.TargetAddress;
+                        fileName = this.Data.TargetAddress;
                     }
-                    text2 = this.FixName(HttpUtility.UrlDecode(text2));
-                    if (text == StringResolver.GetString(-1651904119))
+                    fileName = this.FixName(HttpUtility.UrlDecode(fileName));
+                    if (lastSegment == StringResolver.GetString(-1651904119))
                     {
-                        text2 = text2.Replace(StringResolver.GetString(-1651900775), string.Empty);
+                        fileName = fileName.Replace(StringResolver.GetString(-1651900775), string.Empty);
                     }
-                    if (!text2.Contains(StringResolver.GetString(-1651900775)) || needForce)
+                    if (!fileName.Contains(StringResolver.GetString(-1651900775)) || needForce)
                     {
-                        text2 += ext;
+                        fileName += ext;
                     }
-                    filePath = Folder + text2;
+                    filePath = folder + fileName;
                     if (filePath.Length >= 260)
                     {
-                        text2 = text2.Substring(filePath.Length - 259);
-                        filePath = Folder + text2;
+                        fileName = fileName.Substring(filePath.Length - 259);
+                        filePath = folder + fileName;
                     }
                 }
-                return ResourceExecutorZennoLib.ResourceExecutorZL._fileHelper.CreatePath(filePath, Folder, StringResolver.GetString(-1651900799), 255);
+                return _fileHelper.CreatePath(filePath, folder, StringResolver.GetString(-1651900799), 255);
             }
 
             private static string FixNameSearcher(string f)

@@ -46,7 +46,7 @@ namespace HttpExecutor
 
                     this.ResponseCode = int.Parse(header.Substring(header.IndexOf(' ') + 1, 3));
                     this.SetResultCookieBytes(Encoding.ASCII.GetBytes(header));
-                    foreach (System.Text.RegularExpressions.Match match in regexFive.Matches(header))
+                    foreach (System.Text.RegularExpressions.Match match in setCookieRegex.Matches(header))
                     {
                         this.ckStr.Add(match.Groups[1].Value.Trim());
                     }
@@ -70,7 +70,7 @@ namespace HttpExecutor
                     }
                     else if (this.Data.Responce != ParseData.EnumResponceType.RESPONSE_HEADERONLY)
                     {
-                        var charset = regexOne.Match(header);
+                        var charset = contentTypeCharsetRegex.Match(header);
                         Encoding encoding;
                         try
                         {

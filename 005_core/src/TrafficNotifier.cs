@@ -9,18 +9,18 @@ namespace HttpExecutor
     /// </summary>
     public sealed class TrafficNotifier
     {
-        public static readonly TrafficNotifier ge = new TrafficNotifier();
+        public static readonly TrafficNotifier Instance = new TrafficNotifier();
 
         public event EventHandler<RequestNotifyEventArgs> RequestNotify;
 
         public event EventHandler<ResponseNotifyEventArgs> ResponseNotify;
 
-        public void gq(RequestNotifyEventArgs requestArgs, ParseData parseData)
+        public void NotifyRequest(RequestNotifyEventArgs requestArgs, ParseData parseData)
         {
             RequestNotify?.Invoke(parseData, requestArgs);
         }
 
-        public void gr(ResponseNotifyEventArgs responseArgs, ParseData parseData)
+        public void NotifyResponse(ResponseNotifyEventArgs responseArgs, ParseData parseData)
         {
             ResponseNotify?.Invoke(parseData, responseArgs);
         }

@@ -28,8 +28,8 @@ namespace CommonTypes.HttpExecutor
         {
             _workerId = workerId;
             _host = host;
-            TrafficNotifier.ge.RequestNotify += (sender, e) => Notify(sender, host => host.OnRequestNotify(e));
-            TrafficNotifier.ge.ResponseNotify += (sender, e) => Notify(sender, host => host.OnResponseNotify(e));
+            TrafficNotifier.Instance.RequestNotify += (sender, e) => Notify(sender, host => host.OnRequestNotify(e));
+            TrafficNotifier.Instance.ResponseNotify += (sender, e) => Notify(sender, host => host.OnResponseNotify(e));
         }
 
         public uint DownloadDirectly(ParseData data, Guid guid, bool needThread, bool needDoEvents, object checkFunc, bool useLegacyMultipartHandler)

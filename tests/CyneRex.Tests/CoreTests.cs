@@ -290,8 +290,8 @@ namespace CyneRex.Tests
             var data = new ParseData { TargetAddress = _server.Url + "page", Headers = { "X-Test: 1" } };
             EventHandler<RequestNotifyEventArgs> onRequest = (sender, e) => { if (sender == data) request = e; };
             EventHandler<ResponseNotifyEventArgs> onResponse = (sender, e) => { if (sender == data) response = e; };
-            TrafficNotifier.ge.RequestNotify += onRequest;
-            TrafficNotifier.ge.ResponseNotify += onResponse;
+            TrafficNotifier.Instance.RequestNotify += onRequest;
+            TrafficNotifier.Instance.ResponseNotify += onResponse;
             try
             {
                 Download(data);
@@ -301,8 +301,8 @@ namespace CyneRex.Tests
             }
             finally
             {
-                TrafficNotifier.ge.RequestNotify -= onRequest;
-                TrafficNotifier.ge.ResponseNotify -= onResponse;
+                TrafficNotifier.Instance.RequestNotify -= onRequest;
+                TrafficNotifier.Instance.ResponseNotify -= onResponse;
             }
         }
     }

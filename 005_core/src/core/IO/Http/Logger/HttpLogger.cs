@@ -5,7 +5,7 @@ namespace HttpExecutor
     public sealed class HttpLogger
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-        public void Write(int objectId, string message) => Logger.Info("{0} - {1}", (object) objectId, (object) message);
+        public void Write(int objectId, string message) => Logger.Info("{0} - {1}", objectId, message);
 
     }
 }
