@@ -61,11 +61,11 @@ namespace CyneRex.Tests
             using (var form = new MessageBoxForm())
             {
                 form.MessageBoxCaption = "Publishing";
-                form.Snag_Text = "The bot was uploaded.";
-                form.Gradient_Begin = Color.Red;
+                form.MessageBoxText = "The bot was uploaded.";
+                form.MessageBoxGradientBegin = Color.Red;
                 form.MessageBoxGradientEnd = Color.Blue;
-                Assert.Equal(("Publishing", "The bot was uploaded."), (form.Snag_Caption, form.MessageBoxText));
-                Assert.Equal((Color.Red, Color.Blue), (form.MessageBoxGradientBegin, form.Gradient_End));
+                Assert.Equal(("Publishing", "The bot was uploaded."), (form.MessageBoxCaption, form.MessageBoxText));
+                Assert.Equal((Color.Red, Color.Blue), (form.MessageBoxGradientBegin, form.MessageBoxGradientEnd));
 
                 form.Show();
                 Application.DoEvents();

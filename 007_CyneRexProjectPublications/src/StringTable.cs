@@ -92,10 +92,5 @@ internal static class StringTable
 		{
 			return Strings[id];
 		}
-
-		public static string OfFtSi0pF(int id)
-		{
-			return Strings[id];
-		}
 	}
 }

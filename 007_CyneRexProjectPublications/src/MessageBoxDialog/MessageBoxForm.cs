@@ -14,18 +14,6 @@ namespace MessageBoxDialog
 		private Label label1;
 		private Label label2;
 
-		public string Snag_Caption
-		{
-			get
-			{
-				return this.label1.Text;
-			}
-			set
-			{
-				this.label1.Text = value;
-			}
-		}
-
 		public string MessageBoxCaption
 		{
 			get
@@ -38,18 +26,6 @@ namespace MessageBoxDialog
 			}
 		}
 
-		public string Snag_Text
-		{
-			get
-			{
-				return this.label2.Text;
-			}
-			set
-			{
-				this.label2.Text = value;
-			}
-		}
-
 		public string MessageBoxText
 		{
 			get
@@ -59,18 +35,6 @@ namespace MessageBoxDialog
 			set
 			{
 				this.label2.Text = value;
-			}
-		}
-
-		public Color Gradient_Begin
-		{
-			get
-			{
-				return this.panel1.GetGradientBegin();
-			}
-			set
-			{
-				this.panel1.SetGradientBegin(value);
 			}
 		}
 
@@ -87,18 +51,6 @@ namespace MessageBoxDialog
 		}
 
 		public Color MessageBoxGradientEnd
-		{
-			get
-			{
-				return this.panel1.GetGradientEnd();
-			}
-			set
-			{
-				this.panel1.SetGradientEnd(value);
-			}
-		}
-
-		public Color Gradient_End
 		{
 			get
 			{
@@ -191,7 +143,7 @@ namespace MessageBoxDialog
 
 		private static string LookupString(int id)
 		{
-			return StringTable.StringLookup.OfFtSi0pF(id);
+			return StringTable.StringLookup.GetString(id);
 		}
 
 		/// <summary>
