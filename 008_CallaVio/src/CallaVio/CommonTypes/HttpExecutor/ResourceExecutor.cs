@@ -80,7 +80,7 @@ namespace CommonTypes.HttpExecutor
         private ResourceExecutor()
         {
             Uri[] hostAdresses = new Uri[] { new Uri(string.Format("net.pipe://localhost/{0}_HttpExecutorHost_{1}", Variables.GetProductState(), Process.GetCurrentProcess().Id)) };
-            Global.WcfHelpers.HostInfo hostInfo = new Global.WcfHelpers.HostInfo()
+            HostInfo hostInfo = new HostInfo()
             {
                 HostAdresses = hostAdresses,
                 HostType = typeof(ResourceExecutor),
@@ -95,7 +95,7 @@ namespace CommonTypes.HttpExecutor
 
             _address = hostAdresses.First()?.ToString() + "/" + hostInfo.EndPointAdresses.First();
             ServiceHost serviceHost;
-            if (Global.WcfHelpers.WcfHelper.CreateHost(out serviceHost, hostInfo))
+            if (WcfHelper.CreateHost(out serviceHost, hostInfo))
             {
                 _host = serviceHost;
             }
@@ -434,7 +434,7 @@ namespace CommonTypes.HttpExecutor
             out bool timeoutExpired, out string cookie, out string error, bool needThread = false,
             bool needDoEvents = false, Func<bool> checkFunc = null, bool useLegacyMultipartHandler = true)
         {
-            var useZennoHandler = Global.GlobalSettings.Settings.ReadSetting<bool>("ZennoPoster", "Http", "ZennoClient", false, false);
+            var useZennoHandler = GlobalSettings.Settings.ReadSetting<bool>("ZennoPoster", "Http", "ZennoClient", false, false);
             if (data.HttpClientSetting != HttpClientSettings.ForceIntegratedClient && data.HttpClientSetting != HttpClientSettings.ForceCustomClient)
                 data.HttpClientSetting = useZennoHandler ? HttpClientSettings.ForceCustomClient : HttpClientSettings.ForceIntegratedClient;
 
@@ -558,8 +558,8 @@ namespace CommonTypes.HttpExecutor
 
             try
             {
-                WcfKeeper<IHttpExecutorWorker> mwcf;
-                if (!WcfHelper.CreateChannel(out mwcf, wcfClient))
+                WcfKeeper<IHttpExecutorWorker> workerChannel;
+                if (!WcfHelper.CreateChannel(out workerChannel, wcfClient))
                 {
                     _log.Fatal("ResourceExecutor: failed to connect to worker");
                     return;
@@ -568,27 +568,27 @@ namespace CommonTypes.HttpExecutor
                 try
                 {
                     // 标记为 Active，告知外部系统它已经可以处理工作了
-                    var wprocessId = mwcf.Service.GetStatus().Item1;
-                    if (_workers.TryGetValue(wprocessId, out var worker))
+                    var workerId = workerChannel.Service.GetStatus().Item1;
+                    if (_workers.TryGetValue(workerId, out var worker))
                     {
                         _threadsAllowedToThreadPool.Keys.ToList().ForEach(x =>
                         {
                             try
                             {
-                                mwcf.Service.EnablePool(x);
+                                workerChannel.Service.EnablePool(x);
                             }
                             catch
                             {
                             }
                         });
 
-                        worker.WcfConnection = mwcf;
+                        worker.WcfConnection = workerChannel;
                         worker.State = WorkerState.Active;
-                        _log.Info($"ResourceExecutor: Connected to worker {wprocessId}");
+                        _log.Info($"ResourceExecutor: Connected to worker {workerId}");
                     }
                     else
                     {
-                        _log.Warn($"ResourceExecutor: Received connection from unknown worker {wprocessId}");
+                        _log.Warn($"ResourceExecutor: Received connection from unknown worker {workerId}");
                     }
                 }
                 catch (Exception ex)
