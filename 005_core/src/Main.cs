@@ -74,7 +74,7 @@ namespace HttpExecutor
 
             private string _resultError;
 
-            private readonly List<string> ckStr;
+            private readonly List<string> cookies;
 
             private static readonly Regex contentTypeCharsetRegex = new Regex(StringResolver.GetString(-1651904404));
 
@@ -112,7 +112,7 @@ namespace HttpExecutor
             {
                 this.cookieDelimiter = StringResolver.GetString(-1651903590);
                 this.useLegacyMultipart = true;
-                this.ckStr = new List<string>();
+                this.cookies = new List<string>();
             }
 
             public bool IsError
@@ -226,7 +226,7 @@ namespace HttpExecutor
                 get
                 {
                     StringBuilder stringBuilder = new StringBuilder();
-                    foreach (string cookie in this.ckStr)
+                    foreach (string cookie in this.cookies)
                     {
                         if (stringBuilder.Length > 0)
                         {

@@ -48,7 +48,7 @@ namespace HttpExecutor
                     this.SetResultCookieBytes(Encoding.ASCII.GetBytes(header));
                     foreach (System.Text.RegularExpressions.Match match in setCookieRegex.Matches(header))
                     {
-                        this.ckStr.Add(match.Groups[1].Value.Trim());
+                        this.cookies.Add(match.Groups[1].Value.Trim());
                     }
                     this.ResultBytes = responseBody;
                     if (this.Data.Responce != ParseData.EnumResponceType.RESPONSE_BODYONLY)
