@@ -64,7 +64,7 @@ namespace CommonTypes.HttpExecutor
                 Thread.Sleep(500);
             }
             Console.WriteLine("worker {0}: parent {1} is gone, ending", workerId, parentPid);
-            serviceHost.Abort();
+            serviceHost.Close();
             return 0;
         }
 
