@@ -39,20 +39,13 @@ public sealed class HttpConnectionPoolZennoLib
     }
 
 
-    private HttpConnectionPoolZennoLib.HttpConnectionObject CreateHttpConnectionObject(ParseData data, string uniqueId)
+    private HttpConnectionObject CreateHttpConnectionObject(ParseData data, string uniqueId)
     {
-        Extreme.Net.ProxyHandler proxy = null;
         Extreme.Net.ProxyHandler handler = new Extreme.Net.ProxyHandler(new Extreme.Net.NoProxyClient());
         handler.ClientCertificateOptions = ClientCertificateOption.Automatic;
-        proxy = handler;
-        HttpClient httpClient = new HttpClient(proxy);
+        HttpClient httpClient = new HttpClient(handler);
         httpClient.Timeout = TimeSpan.FromDays(7.0);
-        Extreme.Net.ProxyHandler proxyHandler = proxy;
-        DateTime now = DateTime.Now;
-        long ticks = now.Ticks;
-        int connectThreadId = data.ThreadId;
-        string uniqueId1 = uniqueId;
-        return new HttpConnectionPoolZennoLib.HttpConnectionObject(httpClient, proxyHandler, ticks, connectThreadId, uniqueId1);
+        return new HttpConnectionObject(httpClient, handler, DateTime.Now.Ticks, data.ThreadId, uniqueId);
     }
 
     /// <summary>
@@ -69,16 +62,10 @@ public sealed class HttpConnectionPoolZennoLib
                 return CreateHttpConnectionObject(data, string.Empty);
 
             // Создаем уникальный идентификатор для этого вызова
-            string host = data.ProxyAddress;
-            int num = data.ProxyPort;
-            var proxy = host + ":" + num.ToString();
-            string str2 = data.TargetAddress;
-            string userAgent = data.UserAgent;
-            string proxyLogin = data.ProxyLogin;
-            string proxyPassword = data.ProxyPassword;
-            string uniqueId = this.CreateConnectionKey(proxy, str2, userAgent, threadId, proxyLogin, proxyPassword);
+            var proxy = data.ProxyAddress + ":" + data.ProxyPort.ToString();
+            string uniqueId = this.CreateConnectionKey(proxy, data.TargetAddress, data.UserAgent, threadId, data.ProxyLogin, data.ProxyPassword);
 
-            HttpConnectionPoolZennoLib.HttpConnectionObject connection;
+            HttpConnectionObject connection;
             lock (this._connectionLock)
             {
                 // Пытаемся найти доступное соединение
@@ -122,7 +109,7 @@ public sealed class HttpConnectionPoolZennoLib
         return this.CreateHttpConnectionObject(data, string.Empty);
     }
 
-    private bool TryAddToPool(HttpConnectionPoolZennoLib.HttpConnectionObject connection)
+    private bool TryAddToPool(HttpConnectionObject connection)
     {
         lock (this._connectionLock)
         {
@@ -158,7 +145,7 @@ public sealed class HttpConnectionPoolZennoLib
     /// <summary>
     /// Возвращает HttpClient в пул или закрывает его
     /// </summary>
-    public void ReturnHttp(HttpConnectionPoolZennoLib.HttpConnectionObject httpConnectionObject, ParseData data)
+    public void ReturnHttp(HttpConnectionObject httpConnectionObject, ParseData data)
     {
         object hashCode;
         bool lockTaken;
@@ -183,7 +170,7 @@ public sealed class HttpConnectionPoolZennoLib
             {
                 Monitor.Enter(hashCode, ref lockTaken);
                 if (this._activeConnections.TryGetValue(uniqueId,
-                        out HttpConnectionPoolZennoLib.HttpConnectionObject _activeConnection))
+                        out HttpConnectionObject _activeConnection))
                 {
                     httpConnectionObject.SetInUse(false);
                     httpConnectionObject.SetLastUsedTicks(DateTime.Now.Ticks);
@@ -230,7 +217,7 @@ public sealed class HttpConnectionPoolZennoLib
             List<string> connectionsCopy = list.ToList();
             foreach (var idToRemove in connectionsCopy)
             {
-                HttpConnectionPoolZennoLib.HttpConnectionObject _activeConnection;
+                HttpConnectionObject _activeConnection;
                 if (this._activeConnections.TryRemove(idToRemove, out _activeConnection))
                 {
                     try
@@ -343,9 +330,9 @@ public sealed class HttpConnectionPoolZennoLib
         }
     }
 
-    private void RemoveConnection(HttpConnectionPoolZennoLib.HttpConnectionObject connection)
+    private void RemoveConnection(HttpConnectionObject connection)
     {
-        HttpConnectionPoolZennoLib.HttpConnectionObject _activeConnection;
+        HttpConnectionObject _activeConnection;
         if (this._activeConnections.TryRemove(connection.GetKey(), out _activeConnection))
         {
             connection.GetHttpClient().Dispose();
