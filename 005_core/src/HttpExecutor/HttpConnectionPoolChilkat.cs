@@ -276,7 +276,7 @@ namespace HttpExecutor
 			try
 			{
 				long now = DateTime.Now.Ticks;
-				long cutoff = now - (keepAliveIdleSec * 10000000L);
+				long cutoff = now - (keepAliveIdleSec * TimeSpan.TicksPerSecond);
 
 				lock (_lockObject)
 				{

@@ -311,7 +311,7 @@ public sealed class HttpConnectionPoolZennoLib
 
         try
         {
-            var timeoutTicks = now.Ticks - (long)this._connectionTimeoutSeconds * 10000000L;
+            var timeoutTicks = now.Ticks - this._connectionTimeoutSeconds * TimeSpan.TicksPerSecond;
             lock (this._connectionLock)
             {
                 var connectionsToRemove = this._activeConnections.Values
@@ -351,11 +351,11 @@ public sealed class HttpConnectionPoolZennoLib
     private void LoadSettings()
     {
         this._enableConnectionPooling = GlobalSettings.Settings.ReadSetting<bool>(
-            "HttpSettings", "ConnectionPooling", "EnableConnectionPooling", (object)true, false);
+            "HttpSettings", "ConnectionPooling", "EnableConnectionPooling", true, false);
         this._connectionTimeoutSeconds = GlobalSettings.Settings.ReadSetting<int>(
-            "HttpSettings", "ConnectionPooling", "ConnectionTimeoutSeconds", (object)120, false);
+            "HttpSettings", "ConnectionPooling", "ConnectionTimeoutSeconds", 120, false);
         var poolSizeLimit =     GlobalSettings.Settings.ReadSetting<int>(
-           "HttpSettings", "ConnectionPooling", "PoolSizeLimit", (object)2000, false);
+           "HttpSettings", "ConnectionPooling", "PoolSizeLimit", 2000, false);
         this._poolSizeLimit = Math.Max(poolSizeLimit, 250);
     }
 
