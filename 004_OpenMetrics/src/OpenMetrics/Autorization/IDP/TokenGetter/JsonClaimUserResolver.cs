@@ -5,16 +5,16 @@ internal sealed class JsonClaimUserResolver : IClaimsUserResolver
 {
     public UserInfo ResolveUser(ClaimsPrincipal principal)
     {
-        string authCookie = principal.FindFirst(ResourceLoader.GetString(1226882936))?.Value;
+        string userClaim = principal.FindFirst(ResourceLoader.GetString(1226882936))?.Value;
 
-        if (authCookie == null || string.IsNullOrEmpty(authCookie))
+        if (string.IsNullOrEmpty(userClaim))
         {
             return null;
         }
 
-        var userInfo = JsonConvert.DeserializeObject<UserClaimPayload>(authCookie);
+        var payload = JsonConvert.DeserializeObject<UserClaimPayload>(userClaim);
 
-        return new UserInfo(userInfo.Id, userInfo.Username);
+        return new UserInfo(payload.Id, payload.Username);
     }
 
     private sealed class UserClaimPayload
